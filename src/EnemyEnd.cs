@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class EnemyEnd : Enemy
+{
+    void Start()
+    {
+        TargetIndicator = transform.Find("TargetIndicator").gameObject;
+    }
+
+    void Update()
+    {
+
+    }
+    void FixedUpdate()
+    {
+        
+    }
+}
