@@ -99,7 +99,7 @@ public class SoundsCtrl : MonoBehaviour
         RapidAlarm.volume = 0;
 
         BattleThemeVolume = BattleTheme.GetComponent<AudioSource>().volume;
-        BattleTheme.GetComponentInChildren<AudioSource>().volume = BattleThemeVolume;
+        BattleTheme.GetComponent<AudioSource>().volume = BattleThemeVolume;
     }
 
     private void Update()
