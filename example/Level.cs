@@ -200,14 +200,9 @@ public static class Level
         Dummy(new Vector3(-100, RideHeight, -60));
     }
 
-    static GameObject Pony(Texture[] terrainTextures, Image boxImg, Image hint, Image interrogateHint, GameObject puff, GameObject candy)
+    /// <summary>A hoof's AudioSource and ClopSound, with two clips for each terrain layer, wood and stone.</summary>
+    public static ClopSound Footsteps(GameObject hoof, Texture[] textures)
     {
-        var pony = New("Pony", null, new Vector3(0, RideHeight, 0));
-        pony.tag = "Player";
-        pony.layer = LayerMask.NameToLayer("Player");
-        Sphere(pony, 0.6f);
-        Body(pony, 20, 0.25f);
-        pony.AddComponent<Animator>();
         Type soundType = typeof(ClopSound).GetNestedType("TextureSound", System.Reflection.BindingFlags.NonPublic);
         object Surface(Texture albedo, string name)
         {
@@ -215,14 +210,22 @@ public static class Level
             s.Set("Albedo", albedo).Set("Clip", new[] { Clip(name + " step 1", 0.2f), Clip(name + " step 2", 0.2f) });
             return s;
         }
-        var textureSounds = Array.CreateInstance(soundType, terrainTextures.Length);
-        for (int i = 0; i < terrainTextures.Length; i++) textureSounds.SetValue(Surface(terrainTextures[i], terrainTextures[i].name.ToLower()), i);
-        object wood = Surface(null, "wood"), stone = Surface(null, "stone");
-        var hooves = Legs(pony, true, hoof =>
-        {
-            hoof.AddComponent<AudioSource>().playOnAwake = false;
-            hoof.AddComponent<ClopSound>().Set("TextureSounds", textureSounds).Set("WoodTextureSound", wood).Set("StoneTextureSound", stone).Set("height", 0.3f);
-        });
+        var layers = Array.CreateInstance(soundType, textures.Length);
+        for (int i = 0; i < textures.Length; i++) layers.SetValue(Surface(textures[i], textures[i].name.ToLower()), i);
+        hoof.AddComponent<AudioSource>().playOnAwake = false;
+        return hoof.AddComponent<ClopSound>().Set("TextureSounds", layers).Set("WoodTextureSound", Surface(null, "wood"))
+            .Set("StoneTextureSound", Surface(null, "stone")).Set("height", 0.3f);
+    }
+
+    static GameObject Pony(Texture[] textures, Image boxImg, Image hint, Image interrogateHint, GameObject puff, GameObject candy)
+    {
+        var pony = New("Pony", null, new Vector3(0, RideHeight, 0));
+        pony.tag = "Player";
+        pony.layer = LayerMask.NameToLayer("Player");
+        Sphere(pony, 0.6f);
+        Body(pony, 20, 0.25f);
+        pony.AddComponent<Animator>();
+        var hooves = Legs(pony, true, hoof => Footsteps(hoof, textures));
         for (int i = 0; i < 4; i++)
         {
             var leg = New("Leg" + LegNames[i], pony.transform, LegOffsets[i] + Vector3.up * 0.3f);

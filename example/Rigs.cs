@@ -100,7 +100,7 @@ public static class Rigs
             var hoof = New("Hoof" + i, body.transform, Offsets[i] + Vector3.down * 1.6f);
             var ik = shoulder.AddComponent<TwoBoneIKConstraint>();
             ik.data.root = shoulder.transform;
-            ik.data.tip = hoof.transform;
+            ik.data.tip = New("HoofBone" + i, body.transform, Offsets[i] + Vector3.down * 1.6f).transform;
             hooves[i] = hoof.AddComponent<NewestHoofControl>().Set("IKConstraint", ik).Set("Player", true).Set("mask", walkable);
         }
         body.AddComponent<NewestHoovesManager>().Hooves = hooves;
