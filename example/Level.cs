@@ -91,17 +91,18 @@ public static class Level
     public static void Build()
     {
         var textures = Ground();
-        Box(New("StoneSurface", null, new Vector3(0, -0.45f, 20)), Vector3.zero, new Vector3(10, 1, 10));
-        Box(New("WoodSurface", null, new Vector3(7, -0.45f, 97)), Vector3.zero, new Vector3(30, 1, 24));
-        var barn = New("Barn", null, new Vector3(7, 2, 97));
-        barn.tag = "Indoor";
-        Box(barn, Vector3.zero, new Vector3(30, 4, 24), true);
-        var door = New("BarnDoor", null, new Vector3(7, 2, 85));
-        Box(door, Vector3.zero, new Vector3(30, 4, 0.5f));
-        var bush = New("Bush", null, new Vector3(-12, 1.5f, 40));
+        Box(New("StoneSurface", null, new Vector3(0, -0.45f, 10)), Vector3.zero, new Vector3(8, 1, 8));
+        Box(New("Fence", null, new Vector3(-5, 1.5f, 0)), Vector3.zero, new Vector3(0.5f, 3, 20));
+        var bush = New("Bush", null, new Vector3(-10, 1.5f, 20));
         bush.layer = LayerMask.NameToLayer("Bush");
         Box(bush, Vector3.zero, new Vector3(6, 3, 2));
-        var mango = New("Mango", null, new Vector3(60, 1, 175));
+        var barn = New("Barn", null, new Vector3(0, 2, 78));
+        barn.tag = "Indoor";
+        Box(barn, Vector3.zero, new Vector3(24, 4, 24), true);
+        Box(New("WoodSurface", null, new Vector3(0, -0.45f, 78)), Vector3.zero, new Vector3(24, 1, 24));
+        var door = New("BarnDoor", null, new Vector3(0, 2, 66));
+        Box(door, Vector3.zero, new Vector3(24, 4, 0.5f));
+        var mango = New("Mango", null, new Vector3(40, 1, 150));
         mango.tag = "Mango";
         Sphere(mango, 1.5f, true);
         var fall = New("FallTrigger", null, new Vector3(0, -30, 0));
@@ -189,15 +190,15 @@ public static class Level
         New("CustomInput").AddComponent<CustomInput>();
 
         var shot = new EnemyParts { Indicator = indicator, Photo = photo, Volume = volume };
-        var last = Guard("Guard3", new Vector3(20, RideHeight, 170), 0, shot, true, new Vector3(20, RideHeight, 170));
-        var second = Guard("Guard2", new Vector3(0, RideHeight, 105), 0, shot, false, new Vector3(0, RideHeight, 105), new Vector3(15, RideHeight, 88));
-        var first = Guard("Guard1", new Vector3(0, RideHeight, 75), 180, shot, false, new Vector3(0, RideHeight, 75));
+        var last = Guard("Guard3", new Vector3(0, RideHeight, 150), 0, shot, true, new Vector3(0, RideHeight, 150));
+        var second = Guard("Guard2", new Vector3(-4, RideHeight, 70), 0, shot, false, new Vector3(-4, RideHeight, 70), new Vector3(6, RideHeight, 84));
+        var first = Guard("Guard1", new Vector3(0, RideHeight, 62), 180, shot, false, new Vector3(0, RideHeight, 62));
         first.Set("HeKnows", second).Set("IntelNumber", 1);
         second.Set("HeKnows", last).Set("IntelNumber", 2).Set("Wall", door).Set("WillNotGoOut", true);
         first.transform.Find("TargetIndicator").gameObject.SetActive(true);
         New("GameManager").AddComponent<GameManager>().Set("volume", volume).Set("LastPicture", lastPicture.transform)
             .Set("InterrogateTarget", first.transform.Find("TargetIndicator").gameObject);
-        Dummy(new Vector3(-100, RideHeight, -60));
+        Dummy(new Vector3(-100, RideHeight, -60), 90);
     }
 
     /// <summary>A hoof's AudioSource and ClopSound, with two clips for each terrain layer, wood and stone.</summary>
@@ -212,7 +213,9 @@ public static class Level
         }
         var layers = Array.CreateInstance(soundType, textures.Length);
         for (int i = 0; i < textures.Length; i++) layers.SetValue(Surface(textures[i], textures[i].name.ToLower()), i);
-        hoof.AddComponent<AudioSource>().playOnAwake = false;
+        var source = hoof.AddComponent<AudioSource>();
+        source.playOnAwake = false;
+        source.volume = 0.5f;
         return hoof.AddComponent<ClopSound>().Set("TextureSounds", layers).Set("WoodTextureSound", Surface(null, "wood"))
             .Set("StoneTextureSound", Surface(null, "stone")).Set("height", 0.3f);
     }
@@ -313,9 +316,10 @@ public static class Level
     }
 
     /// <summary>The practice dummy: a body that sits when a candy enters its mouth.</summary>
-    static void Dummy(Vector3 position)
+    static void Dummy(Vector3 position, float yaw)
     {
         var d = New("Dummy", null, position);
+        d.transform.rotation = Quaternion.Euler(0, yaw, 0);
         d.tag = "Enemy";
         Sphere(d, 0.6f);
         Body(d, 20, 3);
