@@ -294,7 +294,7 @@ public static class Level
         var agent = New("Agent", g.transform).AddComponent<NavMeshAgent>();
         agent.speed = 2;
         Inactive(New("TargetIndicator", g.transform));
-        Source("Voice", New("Sounds", g.transform).transform);
+        Source(name + "Voice", New("Sounds", g.transform).transform);
         var photoRig = New("PhotoRig", g.transform, new Vector3(0.4f, 0.7f, 0.3f));
         photoRig.AddComponent<LookAtIt>().enabled = false;
         photoRig.AddComponent<AudioSource>().clip = Clip("shutter", 0.3f);

@@ -5,8 +5,6 @@ using Xunit;
 
 public class MovingTests : Play
 {
-    static float Speed(Rigidbody r) => new Vector3(r.linearVelocity.x, 0, r.linearVelocity.z).magnitude;
-
     /// <summary>Runs frames and returns, frame by frame, the hooves that began a step.</summary>
     static List<int[]> Steps(HoofControl[] hooves, float seconds)
     {
