@@ -1,0 +1,59 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
+using Xunit;
+
+public class CandyTests : Play
+{
+    static int Lines(string text) => Host.Lines.Count(l => l.Contains(text));
+
+    [Fact]
+    public void CandyInTheMouthPutsAGuardToSleepUntilHeHasEatenIt()
+    {
+        Start();
+        var pony = Find<PlayerControl>();
+        var shooter = Get<Animator[]>(pony, "CandyShooterAnims");
+        Run("press Candy", "wait 0.1", "release Candy");
+        Assert.Equal(1, Lines("♪ Shooter: shooter open"));
+        Assert.True(shooter.All(a => a.GetBool("open")));
+        Run("wait 0.8");
+        Assert.Equal(1, Lines("♪ Shooter: shooter close"));
+        Assert.DoesNotContain(shooter, a => a.GetBool("open"));
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Candy"));
+
+        var guard = Guard("Guard1");
+        var mouth = guard.GetComponentInChildren<EnemyMouth>().transform;
+        CandyTheFirstGuard();
+        Assert.Equal(1, Lines("♪ Shooter: candy shot"));
+        Assert.Contains("Shoot", Get<System.Collections.Generic.HashSet<string>>(pony.GetComponent<Animator>(), "triggers"));
+        Assert.Contains("shoot", Get<System.Collections.Generic.HashSet<string>>(shooter[3], "triggers"));
+        Assert.True(guard.isSitting);
+        Assert.True(guard.GetComponent<Animator>().GetBool("Sitting"));
+        Assert.True(guard.GetComponent<RagdollSystem>().Deactivate);
+        Assert.All(guard.GetComponent<HoovesManager>().Hooves, h => Assert.True(h.isFollowingAnimPoint));
+        Assert.False(Get<NavMeshAgent>(guard, "agent").enabled);
+        Assert.Equal(1, Lines("♪ Guard1Voice: pacifier give"));
+        Assert.Equal(new Vector2(0.6f, -0.335f).ToString(), Get<Material>(guard.GetComponent<FaceCtrl>(), "FaceMat").mainTextureOffset.ToString());
+        Assert.Equal("Candy", mouth.GetChild(0).tag);
+        var fill = guard.GetComponentInChildren<Image>();
+        Assert.True(fill.enabled);
+        Assert.InRange(fill.fillAmount, 0.97f, 1);
+
+        Run("axis RVertical -0.6", "wait 0.016", "axis RVertical 0", "press Candy", "wait 0.5", "release Candy");
+        Assert.Equal(1, Lines("♪ Shooter: candy shot"));
+        Run("wait 0.6", "press Candy", "wait 1", "release Candy");
+        Assert.Equal(2, Lines("♪ Shooter: candy shot"));
+        Assert.Equal(1, mouth.childCount);
+        Assert.Single(GameObject.FindGameObjectsWithTag("Candy"));
+
+        Run("wait 28");
+        Assert.InRange(fill.fillAmount, 0.45f, 0.6f);
+        Run("wait 32");
+        Assert.False(guard.isSitting);
+        Assert.False(fill.enabled);
+        Assert.Equal(0, mouth.childCount);
+        Run("wait 3");
+        Assert.True(Get<NavMeshAgent>(guard, "agent").enabled);
+    }
+}
