@@ -102,7 +102,7 @@ public static class Level
         Box(New("WoodSurface", null, new Vector3(0, -0.45f, 78)), Vector3.zero, new Vector3(24, 1, 24));
         var door = New("BarnDoor", null, new Vector3(0, 2, 66));
         Box(door, Vector3.zero, new Vector3(24, 4, 0.5f));
-        var mango = New("Mango", null, new Vector3(40, 1, 150));
+        var mango = New("Mango", null, new Vector3(40, 1, 170));
         mango.tag = "Mango";
         Sphere(mango, 1.5f, true);
         var fall = New("FallTrigger", null, new Vector3(0, -30, 0));
@@ -190,7 +190,7 @@ public static class Level
         New("CustomInput").AddComponent<CustomInput>();
 
         var shot = new EnemyParts { Indicator = indicator, Photo = photo, Volume = volume };
-        var last = Guard("Guard3", new Vector3(0, RideHeight, 150), 0, shot, true, new Vector3(0, RideHeight, 150));
+        var last = Guard("Guard3", new Vector3(0, RideHeight, 170), 0, shot, true, new Vector3(0, RideHeight, 170));
         var second = Guard("Guard2", new Vector3(-4, RideHeight, 70), 0, shot, false, new Vector3(-4, RideHeight, 70), new Vector3(6, RideHeight, 84));
         var first = Guard("Guard1", new Vector3(0, RideHeight, 62), 180, shot, false, new Vector3(0, RideHeight, 62));
         first.Set("HeKnows", second).Set("IntelNumber", 1);

@@ -194,6 +194,7 @@ namespace UnityEngine
             parentField?.children.Remove(this);
             parentField = newParent;
             newParent?.children.Add(this);
+            Host.Changed();
             if (!worldPositionStays) return;
             position = pos;
             rotation = rot;

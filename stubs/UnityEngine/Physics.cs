@@ -176,22 +176,24 @@ namespace UnityEngine
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
         public void MovePosition(Vector3 position) => moveTo = position;
 
-        internal void Integrate(float dt)
+        internal float Speed => isKinematic ? 0 : (linearVelocity + pendingVelocity).magnitude;
+
+        internal void Integrate(float dt, bool first)
         {
+            Vector3? target = first ? moveTo : null;
+            if (first) moveTo = null;
             if (isKinematic)
             {
                 pendingVelocity = Vector3.zero;
-                if (moveTo is Vector3 k) transform.position = k;
-                moveTo = null;
+                if (target is Vector3 k) transform.position = k;
                 return;
             }
             if (useGravity) linearVelocity += Physics.gravity * dt;
             linearVelocity += pendingVelocity;
             linearVelocity *= 1 / (1 + linearDamping * dt);
             pendingVelocity = Vector3.zero;
-            if (moveTo is Vector3 p) transform.position = p;
+            if (target is Vector3 p) transform.position = p;
             else transform.position += linearVelocity * dt;
-            moveTo = null;
         }
     }
 
@@ -283,45 +285,63 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>One physics step, split into up to ten sub-steps of 0.1 m of travel, so that a fast candy meets what it passes.</summary>
         internal static void Step(float dt)
         {
-            foreach (Rigidbody r in Host.FindAll<Rigidbody>()) r.Integrate(dt);
-
-            var all = Host.FindAll<Collider>().FindAll(c => c.Live);
-            var nowContacts = new HashSet<(Collider, Collider)>();
+            var bodies = Host.FindAll<Rigidbody>();
+            float fastest = 0;
+            foreach (Rigidbody r in bodies) fastest = Math.Max(fastest, r.Speed);
+            int steps = Math.Clamp((int)Math.Ceiling(fastest * dt / 0.1f), 1, 10);
             var nowTriggers = new HashSet<(Collider, Collider)>();
+            var nowContacts = new Dictionary<(Collider, Collider), Vector3>();
+            for (int step = 0; step < steps; step++)
+            {
+                foreach (Rigidbody r in bodies) r.Integrate(dt / steps, step == 0);
+                Collide(nowTriggers, nowContacts);
+            }
             var events = new List<(Collider a, Collider b, string message, Vector3 velocity)>();
-            for (int i = 0; i < all.Count; i++)
-                for (int j = i + 1; j < all.Count; j++)
-                {
-                    Collider a = all[i], b = all[j];
-                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-                    if (ra == rb || !Overlap(a, b, out Vector3 n, out float depth)) continue;
-                    if (a.isTrigger || b.isTrigger)
-                    {
-                        nowTriggers.Add((a, b));
-                        events.Add((a, b, triggers.Contains((a, b)) ? "OnTriggerStay" : "OnTriggerEnter", Vector3.zero));
-                        continue;
-                    }
-                    bool da = ra != null && !ra.isKinematic, db = rb != null && !rb.isKinematic;
-                    if (!da && !db) continue;
-                    Vector3 va = ra != null ? ra.linearVelocity : Vector3.zero, vb = rb != null ? rb.linearVelocity : Vector3.zero;
-                    nowContacts.Add((a, b));
-                    if (!contacts.Contains((a, b))) events.Add((a, b, "OnCollisionEnter", va - vb));
-                    float share = da && db ? 0.5f : 1;
-                    if (da) PushOut(ra, n, depth * share);
-                    if (db) PushOut(rb, -n, depth * share);
-                }
+            foreach (var pair in nowTriggers) events.Add((pair.Item1, pair.Item2, triggers.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter", Vector3.zero));
             foreach (var pair in triggers)
-                if (!nowTriggers.Contains(pair) && pair.Item1.Live && pair.Item2.Live)
-                    events.Add((pair.Item1, pair.Item2, "OnTriggerExit", Vector3.zero));
+                if (!nowTriggers.Contains(pair) && pair.Item1.Live && pair.Item2.Live) events.Add((pair.Item1, pair.Item2, "OnTriggerExit", Vector3.zero));
+            foreach (var contact in nowContacts)
+                if (!contacts.Contains(contact.Key)) events.Add((contact.Key.Item1, contact.Key.Item2, "OnCollisionEnter", contact.Value));
             triggers = nowTriggers;
-            contacts = nowContacts;
+            contacts = new HashSet<(Collider, Collider)>(nowContacts.Keys);
             foreach (var (a, b, message, velocity) in events)
             {
                 Deliver(a, b, message, velocity);
                 Deliver(b, a, message, -velocity);
             }
+        }
+
+        static void Collide(HashSet<(Collider, Collider)> nowTriggers, Dictionary<(Collider, Collider), Vector3> nowContacts)
+        {
+            var all = new List<(Collider collider, Rigidbody body, bool moving)>();
+            foreach (Collider c in Host.FindAll<Collider>())
+                if (c.Live)
+                {
+                    Rigidbody r = c.attachedRigidbody;
+                    all.Add((c, r, r != null));
+                }
+            for (int i = 0; i < all.Count; i++)
+                for (int j = i + 1; j < all.Count; j++)
+                {
+                    var (a, ra, ma) = all[i];
+                    var (b, rb, mb) = all[j];
+                    if (!ma && !mb || ra == rb || !Overlap(a, b, out Vector3 n, out float depth)) continue;
+                    if (a.isTrigger || b.isTrigger)
+                    {
+                        nowTriggers.Add((a, b));
+                        continue;
+                    }
+                    bool da = ma && !ra.isKinematic, db = mb && !rb.isKinematic;
+                    if (!da && !db) continue;
+                    Vector3 va = ma ? ra.linearVelocity : Vector3.zero, vb = mb ? rb.linearVelocity : Vector3.zero;
+                    if (!nowContacts.ContainsKey((a, b))) nowContacts[(a, b)] = va - vb;
+                    float share = da && db ? 0.5f : 1;
+                    if (da) PushOut(ra, n, depth * share);
+                    if (db) PushOut(rb, -n, depth * share);
+                }
         }
 
         static void PushOut(Rigidbody r, Vector3 normal, float depth)

@@ -57,3 +57,39 @@ public class CandyTests : Play
         Assert.True(Get<NavMeshAgent>(guard, "agent").enabled);
     }
 }
+
+public class CandyNoiseTests : Play
+{
+    [Fact]
+    public void TheFirstGuardInRangeGoesToLookTheOthersTurnAndTheIndoorGuardHearsOnlyIndoorNoise()
+    {
+        Start();
+        Enemy first = Guard("Guard1"), indoor = Guard("Guard2");
+        Run("wait 0.5", "press Aim", "wait 0.5");
+        AimAt(new Vector3(-3, 1, 65.7f));
+        Run("press Candy", "wait 1", "release Candy");
+        Assert.True(Said("♪ CandySound: candy hit"));
+        Assert.False(Said("Guard2Voice"));
+        Assert.True(Said("♪ Guard1Voice: Huh?"));
+        Run("wait 2");
+        Assert.False(Said("Guard1Voice: Hm?") || Said("Guard1Voice: Did something"));
+        Assert.InRange(first.transform.eulerAngles.y, 270, 360);
+
+        Run("release Aim", "wait 6", "axis Vertical -1", "wait 7", "axis Vertical 0", "wait 4", "press Aim", "wait 1");
+        Host.Lines.Clear();
+        AimAt(new Vector3(0, 0.5f, 60));
+        Run("press Candy", "wait 1", "release Candy");
+        Assert.True(Said("♪ Guard1Voice: Huh?"));
+        Run("wait 2.5");
+        Assert.True(Said("♪ Guard1Voice: Hm? Who's there?") || Said("♪ Guard1Voice: Did something move?"));
+        Run("wait 6");
+        Assert.InRange(first.transform.position.z, 40, 50);
+        Run("wait 4");
+        Assert.True(Said("♪ Guard1Voice: Must have been the wind."));
+        Assert.False(Said("Guard2Voice"));
+
+        Assert.Equal(2, GameObject.FindGameObjectsWithTag("Candy").Length);
+        Host.Run(122 - Time.time);
+        Assert.Single(GameObject.FindGameObjectsWithTag("Candy"));
+    }
+}
