@@ -102,7 +102,7 @@ public static class Level
         Box(New("WoodSurface", null, new Vector3(0, -0.45f, 78)), Vector3.zero, new Vector3(24, 1, 24));
         var door = New("BarnDoor", null, new Vector3(0, 2, 66));
         Box(door, Vector3.zero, new Vector3(24, 4, 0.5f));
-        var mango = New("Mango", null, new Vector3(40, 1, 170));
+        var mango = New("Mango", null, new Vector3(49, 1, 170));
         mango.tag = "Mango";
         Sphere(mango, 1.5f, true);
         var fall = New("FallTrigger", null, new Vector3(0, -30, 0));
@@ -118,6 +118,7 @@ public static class Level
         var additional = UI<TMP_Text>("AdditionalSubtitle", canvas);
         var thanks = UI<TMP_Text>("Thanks", canvas);
         thanks.text = "Thanks for playing!";
+        thanks.color = new Color(1, 0.4f, 0.7f);
         Inactive(thanks.gameObject);
         var fade = UI<Image>("Fade", canvas);
         fade.color = new Color(0, 0, 0, 1);
