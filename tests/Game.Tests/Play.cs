@@ -22,6 +22,14 @@ public abstract class Play
     protected static bool Said(string text) => Host.Lines.Any(l => l.Contains(text));
     protected static float Speed(Rigidbody r) => new Vector3(r.linearVelocity.x, 0, r.linearVelocity.z).magnitude;
 
+    /// <summary>Runs frames until the condition holds, for at most that many seconds; says whether it held.</summary>
+    protected static bool Within(float seconds, System.Func<bool> condition)
+    {
+        for (int i = 0; i < seconds * 60; i++, Host.Step())
+            if (condition()) return true;
+        return condition();
+    }
+
     static float Delta(float from, float to) => ((to - from) % 360 + 540) % 360 - 180;
 
     /// <summary>Turns the camera with the right stick, as a player does, until the screen's centre looks at the point.</summary>
