@@ -100,6 +100,8 @@ public static class Level
         barn.tag = "Indoor";
         Box(barn, Vector3.zero, new Vector3(24, 4, 24), true);
         Box(New("WoodSurface", null, new Vector3(0, -0.45f, 78)), Vector3.zero, new Vector3(24, 1, 24));
+        foreach (var (center, size) in new[] { (new Vector3(-12, 2, 78), new Vector3(0.5f, 4, 24)), (new Vector3(12, 2, 78), new Vector3(0.5f, 4, 24)), (new Vector3(0, 2, 90), new Vector3(24, 4, 0.5f)) })
+            Box(New("BarnWall", null, center), Vector3.zero, size);
         var door = New("BarnDoor", null, new Vector3(0, 2, 66));
         Box(door, Vector3.zero, new Vector3(24, 4, 0.5f));
         var mango = New("Mango", null, new Vector3(49, 1, 170));
@@ -192,7 +194,7 @@ public static class Level
 
         var shot = new EnemyParts { Indicator = indicator, Photo = photo, Volume = volume };
         var last = Guard("Guard3", new Vector3(0, RideHeight, 170), 0, shot, true, new Vector3(0, RideHeight, 170));
-        var second = Guard("Guard2", new Vector3(-4, RideHeight, 70), 0, shot, false, new Vector3(-4, RideHeight, 70), new Vector3(6, RideHeight, 84));
+        var second = Guard("Guard2", new Vector3(-4, RideHeight, 70), 0, shot, false, new Vector3(-4, RideHeight, 70), new Vector3(6, RideHeight, 68));
         var first = Guard("Guard1", new Vector3(0, RideHeight, 62), 180, shot, false, new Vector3(0, RideHeight, 62));
         first.Set("HeKnows", second).Set("IntelNumber", 1);
         second.Set("HeKnows", last).Set("IntelNumber", 2).Set("Wall", door).Set("WillNotGoOut", true);
@@ -287,7 +289,7 @@ public static class Level
         g.transform.rotation = Quaternion.Euler(0, yaw, 0);
         g.tag = "Enemy";
         Sphere(g, 0.6f);
-        Body(g, 20, 3).isKinematic = end;
+        Body(g, 20, 15).isKinematic = end;
         g.AddComponent<Animator>();
         UI<Image>("EatingFill", g.transform, false);
         New("Eyes", g.transform, new Vector3(0, 0.3f, 0.5f)).AddComponent<FieldOfVision>().Set("ViewDistance", 60);
