@@ -153,6 +153,7 @@ public class BuddyTests : Play
         Enemy first = Guard("Guard1"), second = Guard("Guard2");
         Run("release Candy", "wait 0.1");
         GuardTests.Place(new Vector3(60, Level.RideHeight, 0));
+        Host.Lines.Clear();
         Assert.True(second.isSitting && first.isSitting);
         Assert.True(Within(30, () => !first.isSitting));
         Assert.True(Within(10, () => Said("♪ Guard1Voice: Buddy? You napping?(1)")));
