@@ -93,8 +93,8 @@ public static class Program
         if (rig != null)
         {
             var body = Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).First(m => m.GetType().Name == rig).transform;
-            var rb = body.GetComponent<Rigidbody>();
-            Out($"body: position {P(body.position)}, speed {Flat(rb.linearVelocity):F2}, animator {Bools(body.GetComponent<Animator>())}");
+            foreach (var rb in Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None))
+                Out($"{(rb.transform == body ? "body" : rb.name)}: position {P(rb.transform.position)}, speed {Flat(rb.linearVelocity):F2}, animator {Bools(rb.GetComponent<Animator>())}");
             foreach (var leg in Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).Where(m => m.GetType().GetProperty("lerp") != null))
                 Out($"leg {leg.name}: position {P(leg.transform.position)}, lerp {leg.GetType().GetProperty("lerp").GetValue(leg):F2}");
             return;

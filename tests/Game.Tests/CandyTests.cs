@@ -93,3 +93,28 @@ public class CandyNoiseTests : Play
         Assert.Single(GameObject.FindGameObjectsWithTag("Candy"));
     }
 }
+
+public class DummyTests : Play
+{
+    [Fact]
+    public void ThePracticeDummySitsWhenACandyEntersItsMouth()
+    {
+        Start();
+        var dummy = Find<test>();
+        var mouth = dummy.GetComponentInChildren<EnemyMouth>().transform;
+        Run("wait 0.5");
+        AimAt(new Vector3(-60, 1.73f, -60));
+        Run("axis Vertical 1");
+        Assert.True(Within(40, () => Vector3.Distance(Find<PlayerControl>().transform.position, dummy.transform.position) < 45));
+        Run("axis Vertical 0", "wait 6", "press Aim", "wait 1");
+        AimAt(mouth.position);
+        Run("press Candy", "wait 1", "release Candy");
+        Assert.True(dummy.GetComponent<Animator>().GetBool("Sitting"));
+        Assert.True(dummy.GetComponent<HoovesManager>().FollowAnimation);
+        Assert.True(dummy.GetComponent<RagdollSystem>().Deactivate);
+        Assert.Equal("Candy", mouth.GetChild(0).tag);
+        Run("wait 2");
+        Assert.All(dummy.GetComponent<HoovesManager>().Hooves, h => Assert.True(h.isFollowingAnimPoint));
+        Assert.Equal(0, Host.Exceptions);
+    }
+}
