@@ -116,6 +116,13 @@ public class AlarmTests : Play
         Assert.True(Said("♪ BattleTheme: battle theme"));
 
         Run("press Aim", "wait 0.5");
+        var anim = guard.GetComponent<Animator>();
+        Assert.True(Within(6, () => anim.GetBool("Aim")));
+        AimAt(guard.transform.position + Vector3.down * 0.45f);
+        Run("press Candy", "wait 0.1", "release Candy");
+        Assert.True(Within(1, () => !anim.GetBool("Aim")));
+        Assert.True(Within(0.6f, () => anim.GetBool("Aim")));
+        Run("wait 1");
         AimAt(guard.GetComponentInChildren<EnemyMouth>().transform.position);
         Run("press Candy", "wait 1", "release Candy");
         Assert.True(guard.isSitting);
