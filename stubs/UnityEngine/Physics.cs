@@ -285,7 +285,8 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>One physics step, split into up to ten sub-steps of 0.1 m of travel, so that a fast candy meets what it passes.</summary>
+        /// <summary>One physics step, split into up to ten sub-steps of 0.1 m of travel, so that a fast candy meets what it passes;
+        /// what begins to touch in a sub-step is told at once, what stays or parts at the end of the step.</summary>
         internal static void Step(float dt)
         {
             var bodies = Host.FindAll<Rigidbody>();
@@ -293,28 +294,25 @@ namespace UnityEngine
             foreach (Rigidbody r in bodies) fastest = Math.Max(fastest, r.Speed);
             int steps = Math.Clamp((int)Math.Ceiling(fastest * dt / 0.1f), 1, 10);
             var nowTriggers = new HashSet<(Collider, Collider)>();
-            var nowContacts = new Dictionary<(Collider, Collider), Vector3>();
+            var nowContacts = new HashSet<(Collider, Collider)>();
             for (int step = 0; step < steps; step++)
             {
                 foreach (Rigidbody r in bodies) r.Integrate(dt / steps, step == 0);
-                Collide(nowTriggers, nowContacts);
+                var begun = new List<(Collider a, Collider b, string message, Vector3 velocity)>();
+                Collide(nowTriggers, nowContacts, begun);
+                Deliver(begun);
             }
-            var events = new List<(Collider a, Collider b, string message, Vector3 velocity)>();
-            foreach (var pair in nowTriggers) events.Add((pair.Item1, pair.Item2, triggers.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter", Vector3.zero));
+            var ended = new List<(Collider a, Collider b, string message, Vector3 velocity)>();
+            foreach (var pair in nowTriggers)
+                if (triggers.Contains(pair)) ended.Add((pair.Item1, pair.Item2, "OnTriggerStay", Vector3.zero));
             foreach (var pair in triggers)
-                if (!nowTriggers.Contains(pair) && pair.Item1.Live && pair.Item2.Live) events.Add((pair.Item1, pair.Item2, "OnTriggerExit", Vector3.zero));
-            foreach (var contact in nowContacts)
-                if (!contacts.Contains(contact.Key)) events.Add((contact.Key.Item1, contact.Key.Item2, "OnCollisionEnter", contact.Value));
+                if (!nowTriggers.Contains(pair) && pair.Item1.Live && pair.Item2.Live) ended.Add((pair.Item1, pair.Item2, "OnTriggerExit", Vector3.zero));
             triggers = nowTriggers;
-            contacts = new HashSet<(Collider, Collider)>(nowContacts.Keys);
-            foreach (var (a, b, message, velocity) in events)
-            {
-                Deliver(a, b, message, velocity);
-                Deliver(b, a, message, -velocity);
-            }
+            contacts = nowContacts;
+            Deliver(ended);
         }
 
-        static void Collide(HashSet<(Collider, Collider)> nowTriggers, Dictionary<(Collider, Collider), Vector3> nowContacts)
+        static void Collide(HashSet<(Collider, Collider)> nowTriggers, HashSet<(Collider, Collider)> nowContacts, List<(Collider, Collider, string, Vector3)> begun)
         {
             var all = new List<(Collider collider, Rigidbody body, bool moving)>();
             foreach (Collider c in Host.FindAll<Collider>())
@@ -331,17 +329,26 @@ namespace UnityEngine
                     if (!ma && !mb || ra == rb || !Overlap(a, b, out Vector3 n, out float depth)) continue;
                     if (a.isTrigger || b.isTrigger)
                     {
-                        nowTriggers.Add((a, b));
+                        if (nowTriggers.Add((a, b)) && !triggers.Contains((a, b))) begun.Add((a, b, "OnTriggerEnter", Vector3.zero));
                         continue;
                     }
                     bool da = ma && !ra.isKinematic, db = mb && !rb.isKinematic;
                     if (!da && !db) continue;
                     Vector3 va = ma ? ra.linearVelocity : Vector3.zero, vb = mb ? rb.linearVelocity : Vector3.zero;
-                    if (!nowContacts.ContainsKey((a, b))) nowContacts[(a, b)] = va - vb;
+                    if (nowContacts.Add((a, b)) && !contacts.Contains((a, b))) begun.Add((a, b, "OnCollisionEnter", va - vb));
                     float share = da && db ? 0.5f : 1;
                     if (da) PushOut(ra, n, depth * share);
                     if (db) PushOut(rb, -n, depth * share);
                 }
+        }
+
+        static void Deliver(List<(Collider a, Collider b, string message, Vector3 velocity)> events)
+        {
+            foreach (var (a, b, message, velocity) in events)
+            {
+                Deliver(a, b, message, velocity);
+                Deliver(b, a, message, -velocity);
+            }
         }
 
         static void PushOut(Rigidbody r, Vector3 normal, float depth)

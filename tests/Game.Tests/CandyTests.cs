@@ -77,13 +77,13 @@ public class CandyNoiseTests : Play
 
         Run("release Aim", "wait 6", "axis Vertical -1", "wait 7", "axis Vertical 0", "wait 4", "press Aim", "wait 1");
         Host.Lines.Clear();
-        AimAt(new Vector3(0, 0.5f, 60));
+        AimAt(new Vector3(0, 0.8f, 62));
         Run("press Candy", "wait 1", "release Candy");
         Assert.True(Said("♪ Guard1Voice: Huh?"));
         Run("wait 2.5");
         Assert.True(Said("♪ Guard1Voice: Hm? Who's there?") || Said("♪ Guard1Voice: Did something move?"));
         Run("wait 6");
-        Assert.InRange(first.transform.position.z, 40, 50);
+        Assert.InRange(first.transform.position.z, 44, 56);
         Run("wait 4");
         Assert.True(Said("♪ Guard1Voice: Must have been the wind."));
         Assert.False(Said("Guard2Voice"));
@@ -116,5 +116,25 @@ public class DummyTests : Play
         Run("wait 2");
         Assert.All(dummy.GetComponent<HoovesManager>().Hooves, h => Assert.True(h.isFollowingAnimPoint));
         Assert.Equal(0, Host.Exceptions);
+    }
+}
+
+public class CandyBounceTests : Play
+{
+    [Fact]
+    public void ACandyThatEntersAGuardsCameraAlertsHimAndBouncesOff()
+    {
+        Start();
+        var camera = Guard("Guard1").transform.Find("PhotoRig").Find("Camera");
+        Run("wait 0.5", "press Aim", "wait 0.5");
+        AimAt(camera.position + Vector3.up * 0.45f);
+        Run("press Candy", "wait 0.2");
+        var candy = GameObject.FindObjectsByType<Candy>(FindObjectsSortMode.None)[0].GetComponent<Rigidbody>();
+        Assert.False(candy.useGravity);
+        Assert.True(candy.linearVelocity.z > 50);
+        Run("wait 0.2");
+        Assert.True(candy.useGravity);
+        Assert.True(Within(1, () => candy.linearVelocity.z < 0));
+        Assert.True(Said("♪ Guard1Voice: Huh?(1)"));
     }
 }
