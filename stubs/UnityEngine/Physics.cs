@@ -277,6 +277,7 @@ namespace UnityEngine
                 if (flip) normal = -normal;
                 return depth > 0;
             }
+            // two boxes: their world-aligned bounds
             float[] over = { ea.x + eb.x - Math.Abs(ca.x - cb.x), ea.y + eb.y - Math.Abs(ca.y - cb.y), ea.z + eb.z - Math.Abs(ca.z - cb.z) };
             int axis = over[0] < over[1] ? (over[0] < over[2] ? 0 : 2) : (over[1] < over[2] ? 1 : 2);
             depth = over[axis];
