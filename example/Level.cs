@@ -14,7 +14,8 @@ using UnityEngine.UI;
 public static class Level
 {
     public const float RideHeight = 1.73f;
-    static readonly Vector3[] LegOffsets = { new Vector3(0.47f, 0, -0.6f), new Vector3(-0.47f, 0, -0.6f), new Vector3(-0.47f, 0, 0.6f), new Vector3(0.47f, 0, 0.6f) };
+    /// <summary>Where the four legs stand under a body: back right, back left, front left, front right.</summary>
+    public static readonly Vector3[] LegOffsets = { new Vector3(0.47f, 0, -0.6f), new Vector3(-0.47f, 0, -0.6f), new Vector3(-0.47f, 0, 0.6f), new Vector3(0.47f, 0, 0.6f) };
     static readonly string[] LegNames = { "BackRight", "BackLeft", "FrontLeft", "FrontRight" };
     static readonly int Walkable = LayerMask.GetMask("Default", "TransparentFX", "Water", "UI");
 

@@ -16,8 +16,6 @@ public static class Rigs
         ["AngleTest"] = Angle,
     };
 
-    static readonly Vector3[] Offsets = { new Vector3(0.47f, 0, -0.6f), new Vector3(-0.47f, 0, -0.6f), new Vector3(-0.47f, 0, 0.6f), new Vector3(0.47f, 0, 0.6f) };
-
     static GameObject Body(float height, float mass, float damping, float radius = 0.5f)
     {
         Ground();
@@ -51,7 +49,7 @@ public static class Rigs
         var legs = new List<LegTest>();
         for (int i = 0; i < 4; i++)
         {
-            var point = New("Point" + i, body.transform, Offsets[i] + Vector3.down * 0.9f);
+            var point = New("Point" + i, body.transform, LegOffsets[i] + Vector3.down * 0.9f);
             var goal = New("Goal" + i, point.transform);
             legs.Add(New("Leg" + i, null, point.transform.position).AddComponent<LegTest>().Set("goal", goal.transform).Set("point", point.transform));
         }
@@ -80,9 +78,9 @@ public static class Rigs
         var legs = new List<NewLegTest>();
         for (int i = 0; i < 4; i++)
         {
-            var point = New("Point" + i, body.transform, Offsets[i] + Vector3.down * 1.73f);
+            var point = New("Point" + i, body.transform, LegOffsets[i] + Vector3.down * 1.73f);
             var goal = New("Goal" + i, point.transform);
-            var anim = New("AnimTarget" + i, body.transform, Offsets[i] + new Vector3(0, -1.5f, 0.3f));
+            var anim = New("AnimTarget" + i, body.transform, LegOffsets[i] + new Vector3(0, -1.5f, 0.3f));
             legs.Add(New("Leg" + i, null, point.transform.position).AddComponent<NewLegTest>().Set("goal", goal.transform).Set("AnimTarget", anim.transform));
         }
         body.AddComponent<NewLegManager>().Set("Hooves", legs);
@@ -96,11 +94,11 @@ public static class Rigs
         var hooves = new NewestHoofControl[4];
         for (int i = 0; i < 4; i++)
         {
-            var shoulder = New("Shoulder" + i, body.transform, Offsets[i] + Vector3.up * 0.5f);
-            var hoof = New("Hoof" + i, body.transform, Offsets[i] + Vector3.down * 1.6f);
+            var shoulder = New("Shoulder" + i, body.transform, LegOffsets[i] + Vector3.up * 0.5f);
+            var hoof = New("Hoof" + i, body.transform, LegOffsets[i] + Vector3.down * 1.6f);
             var ik = shoulder.AddComponent<TwoBoneIKConstraint>();
             ik.data.root = shoulder.transform;
-            ik.data.tip = New("HoofBone" + i, body.transform, Offsets[i] + Vector3.down * 1.6f).transform;
+            ik.data.tip = New("HoofBone" + i, body.transform, LegOffsets[i] + Vector3.down * 1.6f).transform;
             hooves[i] = hoof.AddComponent<NewestHoofControl>().Set("IKConstraint", ik).Set("Player", true).Set("mask", walkable);
         }
         body.AddComponent<NewestHoovesManager>().Hooves = hooves;
@@ -112,7 +110,7 @@ public static class Rigs
         var cam = MainCam(new Vector3(0, 0.5f, -5));
         var body = Body(2.04f, 30, 1);
         body.transform.position = new Vector3(-5, 2.04f, 0);
-        var poses = Array.ConvertAll(Offsets, o => New("Pose", body.transform, o).transform);
+        var poses = Array.ConvertAll(LegOffsets, o => New("Pose", body.transform, o).transform);
         body.AddComponent<AngleTest>().Set("cam", cam).Set("poses", poses);
         var box = New("Box", null, new Vector3(0, 0.5f, 5));
         box.AddComponent<BoxCollider>();

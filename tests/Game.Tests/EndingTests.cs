@@ -38,13 +38,13 @@ public class EndingTests : Play
         Start();
         var pony = Find<PlayerControl>().transform;
         Run("wait 0.1");
-        pony.position = new Vector3(10, -28, 20);
+        Place(new Vector3(10, -28, 20));
         Run("wait 0.05");
         Assert.True(Vector3.Distance(new Vector3(10, 5, 20), pony.position) < 0.1f);
         Assert.True(Said("♪ WalkieTalkie: Twilight: Whoa, careful! Back up you go.(1)"));
         Assert.Equal("Twilight: Whoa, careful! Back up you go.", Get<TMPro.TMP_Text>(Find<SoundsCtrl>(), "Subtitle").text);
 
-        pony.position = new Vector3(300, -28, 0);
+        Place(new Vector3(300, -28, 0));
         Run("wait 0.05");
         Assert.True(Vector3.Distance(new Vector3(0, 3, 0), pony.position) < 0.1f);
     }

@@ -8,14 +8,6 @@ public class GuardTests : Play
 {
     static string Face(Enemy guard) => Get<Material>(guard.GetComponent<FaceCtrl>(), "FaceMat").mainTextureOffset.ToString();
 
-    /// <summary>Puts the pony somewhere at once, as a test's shortcut for walking there.</summary>
-    internal static void Place(Vector3 position)
-    {
-        var pony = Find<PlayerControl>().transform;
-        foreach (var hoof in pony.GetComponent<HoovesManager>().Hooves) hoof.transform.position += position - pony.position;
-        pony.position = position;
-    }
-
     [Fact]
     public void TheSecondGuardPatrolsHisWaypointsAndWaitsAtEach()
     {
@@ -152,7 +144,7 @@ public class BuddyTests : Play
         new InterrogationTests().TheTrailRunsFromTheFirstGuardToTheSecondToTheLast();
         Enemy first = Guard("Guard1"), second = Guard("Guard2");
         Run("release Candy", "wait 0.1");
-        GuardTests.Place(new Vector3(60, Level.RideHeight, 0));
+        Place(new Vector3(60, Level.RideHeight, 0));
         Host.Lines.Clear();
         Assert.True(second.isSitting && first.isSitting);
         Assert.True(Within(30, () => !first.isSitting));

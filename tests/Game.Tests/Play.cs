@@ -22,6 +22,14 @@ public abstract class Play
     protected static bool Said(string text) => Host.Lines.Any(l => l.Contains(text));
     protected static float Speed(Rigidbody r) => new Vector3(r.linearVelocity.x, 0, r.linearVelocity.z).magnitude;
 
+    /// <summary>Puts the pony somewhere at once, as a test's shortcut for walking there.</summary>
+    protected static void Place(Vector3 position)
+    {
+        var pony = Find<PlayerControl>().transform;
+        foreach (var hoof in pony.GetComponent<HoovesManager>().Hooves) hoof.transform.position += position - pony.position;
+        pony.position = position;
+    }
+
     /// <summary>Runs frames until the condition holds, for at most that many seconds; says whether it held.</summary>
     protected static bool Within(float seconds, System.Func<bool> condition)
     {
