@@ -284,19 +284,29 @@ public static class Level
 
     class EnemyParts { public GameObject Indicator; public RawImage Photo; public Volume Volume; }
 
-    static Enemy Guard(string name, Vector3 position, float yaw, EnemyParts parts, bool end, params Vector3[] waypoints)
+    /// <summary>What a guard and the dummy share: a body tagged Enemy with a mouth, an agent, legs and a ragdoll.</summary>
+    static GameObject EnemyBody(string name, Vector3 position, float yaw, float damping)
     {
         var g = New(name, null, position);
         g.transform.rotation = Quaternion.Euler(0, yaw, 0);
         g.tag = "Enemy";
         Sphere(g, 0.6f);
-        Body(g, 20, 15).isKinematic = end;
+        Body(g, 20, damping);
         g.AddComponent<Animator>();
+        Sphere(New("Mouth", g.transform, new Vector3(0, 0.2f, 0.9f)), 0.4f, true).gameObject.AddComponent<EnemyMouth>();
+        New("Agent", g.transform).AddComponent<NavMeshAgent>();
+        g.AddComponent<HoovesManager>().Hooves = Legs(g, false);
+        g.AddComponent<RagdollSystem>();
+        return g;
+    }
+
+    static Enemy Guard(string name, Vector3 position, float yaw, EnemyParts parts, bool end, params Vector3[] waypoints)
+    {
+        var g = EnemyBody(name, position, yaw, 15);
+        g.GetComponent<Rigidbody>().isKinematic = end;
+        g.GetComponentInChildren<NavMeshAgent>().speed = 2;
         UI<Image>("EatingFill", g.transform, false);
         New("Eyes", g.transform, new Vector3(0, 0.3f, 0.5f)).AddComponent<FieldOfVision>().Set("ViewDistance", 60);
-        Sphere(New("Mouth", g.transform, new Vector3(0, 0.2f, 0.9f)), 0.4f, true).gameObject.AddComponent<EnemyMouth>();
-        var agent = New("Agent", g.transform).AddComponent<NavMeshAgent>();
-        agent.speed = 2;
         Inactive(New("TargetIndicator", g.transform));
         Source(name + "Voice", New("Sounds", g.transform).transform);
         var photoRig = New("PhotoRig", g.transform, new Vector3(0.4f, 0.7f, 0.3f));
@@ -310,9 +320,7 @@ public static class Level
         Sphere(camera, 0.2f, true);
         var light = New("Flash", photoRig.transform).AddComponent<Light>();
         light.enabled = false;
-        g.AddComponent<HoovesManager>().Hooves = Legs(g, false);
-        var face = g.AddComponent<FaceCtrl>().Set("FaceMat", new Material()).Set("MouthMat", new Material());
-        g.AddComponent<RagdollSystem>();
+        g.AddComponent<FaceCtrl>().Set("FaceMat", new Material()).Set("MouthMat", new Material());
         var points = Array.ConvertAll(waypoints, p => New(name + "Waypoint", null, p).transform);
         Enemy enemy = end ? g.AddComponent<EnemyEnd>() : g.AddComponent<Enemy>();
         return enemy.Set("Waypoints", points).Set("Indicator", parts.Indicator).Set("flash", light).Set("rt", new RenderTexture(256, 256, 24))
@@ -322,17 +330,8 @@ public static class Level
     /// <summary>The practice dummy: a body that sits when a candy enters its mouth.</summary>
     static void Dummy(Vector3 position, float yaw)
     {
-        var d = New("Dummy", null, position);
-        d.transform.rotation = Quaternion.Euler(0, yaw, 0);
-        d.tag = "Enemy";
-        Sphere(d, 0.6f);
-        Body(d, 20, 3);
-        d.AddComponent<Animator>();
-        Sphere(New("Mouth", d.transform, new Vector3(0, 0.2f, 0.9f)), 0.4f, true).gameObject.AddComponent<EnemyMouth>();
-        New("Agent", d.transform).AddComponent<NavMeshAgent>();
-        d.AddComponent<HoovesManager>().Hooves = Legs(d, false);
+        var d = EnemyBody("Dummy", position, yaw, 3);
         d.AddComponent<Enemy>().enabled = false;
-        d.AddComponent<RagdollSystem>();
         d.AddComponent<test>();
     }
 }

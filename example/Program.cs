@@ -32,6 +32,9 @@ public static class Program
 
     static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
+    /// <summary>The scene's first active behaviour whose class has that name.</summary>
+    static MonoBehaviour Behaviour(string type) => Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).FirstOrDefault(m => m.GetType().Name == type);
+
     public static void Command(string line)
     {
         string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -59,7 +62,7 @@ public static class Program
     static void Send(string target, string arg)
     {
         string[] parts = target.Split('.');
-        MonoBehaviour b = Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).FirstOrDefault(m => m.GetType().Name == parts[0]);
+        MonoBehaviour b = Behaviour(parts[0]);
         MethodInfo method = b?.GetType().GetMethod(parts[1], BindingFlags.Public | BindingFlags.Instance);
         if (method == null) throw new ArgumentException(target);
         ParameterInfo[] ps = method.GetParameters();
@@ -81,7 +84,6 @@ public static class Program
 
     static T Find<T>() where T : Object => Object.FindAnyObjectByType<T>();
     static object F(object o, string field) => Host.Get(o, field);
-    static string P(Vector3 v) => v.ToString();
     static float Flat(Vector3 v) => new Vector3(v.x, 0, v.z).magnitude;
 
     static string Bools(Animator a) => a == null ? "" : string.Join(" ", ((System.Collections.Generic.Dictionary<string, bool>)F(a, "bools")).Select(kv => $"{kv.Key}={kv.Value}"));
@@ -92,22 +94,22 @@ public static class Program
         Out($"time {Time.time:F2} s, timeScale {Time.timeScale:F2}");
         if (rig != null)
         {
-            var body = Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).First(m => m.GetType().Name == rig).transform;
+            var body = Behaviour(rig).transform;
             foreach (var rb in Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None))
-                Out($"{(rb.transform == body ? "body" : rb.name)}: position {P(rb.transform.position)}, speed {Flat(rb.linearVelocity):F2}, animator {Bools(rb.GetComponent<Animator>())}");
+                Out($"{(rb.transform == body ? "body" : rb.name)}: position {rb.transform.position}, speed {Flat(rb.linearVelocity):F2}, animator {Bools(rb.GetComponent<Animator>())}");
             foreach (var leg in Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).Where(m => m.GetType().GetProperty("lerp") != null))
-                Out($"leg {leg.name}: position {P(leg.transform.position)}, lerp {leg.GetType().GetProperty("lerp").GetValue(leg):F2}");
+                Out($"leg {leg.name}: position {leg.transform.position}, lerp {leg.GetType().GetProperty("lerp").GetValue(leg):F2}");
             return;
         }
         var pony = Find<PlayerControl>();
         var prb = pony.GetComponent<Rigidbody>();
-        Out($"pony: position {P(pony.transform.position)}, speed {Flat(prb.linearVelocity):F2}, crouching {pony.isCrouch}, in box {pony.inBox}, aiming {F(pony, "isAim")}, interrogating {F(pony, "interrogation")}, animator {Bools(pony.GetComponent<Animator>())}");
+        Out($"pony: position {pony.transform.position}, speed {Flat(prb.linearVelocity):F2}, crouching {pony.isCrouch}, in box {pony.inBox}, aiming {F(pony, "isAim")}, interrogating {F(pony, "interrogation")}, animator {Bools(pony.GetComponent<Animator>())}");
         foreach (var e in Object.FindObjectsByType<Enemy>(FindObjectsSortMode.None).Where(e => e.enabled).OrderBy(e => e.name))
         {
             var agent = (UnityEngine.AI.NavMeshAgent)F(e, "agent");
             var face = (Material)F(e.GetComponent<FaceCtrl>(), "FaceMat");
             var fill = e.GetComponentInChildren<Image>();
-            Out($"{e.name}{(e is EnemyEnd ? " (EnemyEnd)" : "")}: position {P(e.transform.position)}, sitting {e.isSitting}, interrogated {e.interrogated}, seeing {F(e, "See")}, " +
+            Out($"{e.name}{(e is EnemyEnd ? " (EnemyEnd)" : "")}: position {e.transform.position}, sitting {e.isSitting}, interrogated {e.interrogated}, seeing {F(e, "See")}, " +
                 $"agent {(agent != null && agent.enabled ? $"on, speed {agent.speed:F1}" : "off")}, face {face.mainTextureOffset}, eating {(fill.enabled ? fill.fillAmount.ToString("F2") : "-")}");
         }
         var gm = Find<GameManager>();
@@ -117,8 +119,9 @@ public static class Program
         profile.TryGet(out ColorAdjustments color);
         var target = (GameObject)F(gm, "InterrogateTarget");
         Out($"GameManager: Seen {gm.Seen}, isEnd {gm.isEnd}, InterrogatedNumber {gm.InterrogatedNumber}, chromatic {ca.intensity.value:F2}, bloom {bloom.intensity.value:F2}, saturation {color.saturation.value:F0}, target {target.transform.parent.name}");
-        var pivot = Find<CameraPivotCtrl>().transform;
-        Out($"camera: yaw {pivot.eulerAngles.y:F1}, pitch {pivot.eulerAngles.x:F1}, offset {P(pivot.GetChild(0).localPosition)}");
+        var camera = Find<CameraPivotCtrl>();
+        var pivot = camera.transform;
+        Out($"camera: yaw {pivot.eulerAngles.y:F1}, pitch {pivot.eulerAngles.x:F1}, offset {pivot.GetChild(0).localPosition}");
         var sounds = Find<SoundsCtrl>();
         string Text(string field) => ((TMPro.TMP_Text)F(sounds, field)).text;
         var grab = pony.GetComponentInChildren<GrabHint>();
@@ -127,7 +130,7 @@ public static class Program
         var battle = (GameObject)F(sounds, "BattleTheme");
         var photo = (RawImage)F(Object.FindObjectsByType<Enemy>(FindObjectsSortMode.None)[0], "image");
         Out($"UI: subtitle \"{Text("Subtitle")}\", additional \"{Text("AdditionalSubtitle")}\", grab hint {((Image)F(grab, "hint")).enabled}, interrogate hint {grab.InterrogateHint.enabled}, " +
-            $"box fill {((Image)F(pony, "BoxImg")).fillAmount:F2}, indicators [{string.Join("; ", indicators)}], settings {((GameObject)F(Find<CameraPivotCtrl>(), "Settings")).activeSelf}, " +
+            $"box fill {((Image)F(pony, "BoxImg")).fillAmount:F2}, indicators [{string.Join("; ", indicators)}], settings {((GameObject)F(camera, "Settings")).activeSelf}, " +
             $"x-ray {((Camera)F(pony, "XRayCamera")).enabled}, thanks {((GameObject)F(sounds, "TNX")).activeSelf}, battle theme {(battle.activeSelf ? "on" : "off")}, " +
             $"last picture {((Transform)F(gm, "LastPicture")).localScale.x:F2}, photo {(photo.texture == null ? "none" : $"{photo.texture.width}x{photo.texture.height}")}");
         Out($"candies: {GameObject.FindGameObjectsWithTag("Candy").Length}");
