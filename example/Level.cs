@@ -180,7 +180,7 @@ public static class Level
             .Set("FutureTwilight", Source("FutureTwilight", sounds))
             .Set("InterrogationTwi", Clips("Twilight: Where is your buddy?(1)"))
             .Set("InterrogationNotKnow", Clips("I don't know anything!"))
-            .Set("InterrogationDoKnow", Clips("Okay, okay! My buddy is in the barn!"))
+            .Set("InterrogationDoKnow", Clips("Okay, okay! I know where my buddy is!"))
             .Set("InterrogationTold", Clips("I told you already!"))
             .Set("BattleTheme", battle)
             .Set("WalkieTalkie", Source("WalkieTalkie", sounds))
@@ -194,9 +194,11 @@ public static class Level
         New("CustomInput").AddComponent<CustomInput>();
 
         var shot = new EnemyParts { Indicator = indicator, Photo = photo, Volume = volume };
-        var last = Guard("Guard3", new Vector3(0, RideHeight, 170), 0, shot, true, new Vector3(0, RideHeight, 170));
-        var second = Guard("Guard2", new Vector3(-4, RideHeight, 70), 0, shot, false, new Vector3(-4, RideHeight, 70), new Vector3(6, RideHeight, 68));
-        var first = Guard("Guard1", new Vector3(0, RideHeight, 62), 180, shot, false, new Vector3(0, RideHeight, 62));
+        var end = New("Guard3", null, new Vector3(0, RideHeight, 170));
+        Inactive(New("TargetIndicator", end.transform));
+        var last = end.AddComponent<EnemyEnd>();
+        var second = Guard("Guard2", new Vector3(-4, RideHeight, 70), 0, shot, new Vector3(-4, RideHeight, 70), new Vector3(6, RideHeight, 68));
+        var first = Guard("Guard1", new Vector3(0, RideHeight, 62), 180, shot, new Vector3(0, RideHeight, 62));
         first.Set("HeKnows", second).Set("IntelNumber", 1);
         second.Set("HeKnows", last).Set("IntelNumber", 2).Set("Wall", door).Set("WillNotGoOut", true);
         first.transform.Find("TargetIndicator").gameObject.SetActive(true);
@@ -284,12 +286,11 @@ public static class Level
 
     class EnemyParts { public GameObject Indicator; public RawImage Photo; public Volume Volume; }
 
-    /// <summary>What a guard and the dummy share: a body tagged Enemy with a mouth, an agent, legs and a ragdoll.</summary>
+    /// <summary>What a guard and the dummy share: a body with a mouth, an agent, legs and a ragdoll.</summary>
     static GameObject EnemyBody(string name, Vector3 position, float yaw, float damping)
     {
         var g = New(name, null, position);
         g.transform.rotation = Quaternion.Euler(0, yaw, 0);
-        g.tag = "Enemy";
         Sphere(g, 0.6f);
         Body(g, 20, damping);
         g.AddComponent<Animator>();
@@ -300,10 +301,10 @@ public static class Level
         return g;
     }
 
-    static Enemy Guard(string name, Vector3 position, float yaw, EnemyParts parts, bool end, params Vector3[] waypoints)
+    static Enemy Guard(string name, Vector3 position, float yaw, EnemyParts parts, params Vector3[] waypoints)
     {
         var g = EnemyBody(name, position, yaw, 15);
-        g.GetComponent<Rigidbody>().isKinematic = end;
+        g.tag = "Enemy";
         g.GetComponentInChildren<NavMeshAgent>().speed = 2;
         UI<Image>("EatingFill", g.transform, false);
         New("Eyes", g.transform, new Vector3(0, 0.3f, 0.5f)).AddComponent<FieldOfVision>().Set("ViewDistance", 60);
@@ -322,12 +323,11 @@ public static class Level
         light.enabled = false;
         g.AddComponent<FaceCtrl>().Set("FaceMat", new Material()).Set("MouthMat", new Material());
         var points = Array.ConvertAll(waypoints, p => New(name + "Waypoint", null, p).transform);
-        Enemy enemy = end ? g.AddComponent<EnemyEnd>() : g.AddComponent<Enemy>();
-        return enemy.Set("Waypoints", points).Set("Indicator", parts.Indicator).Set("flash", light).Set("rt", new RenderTexture(256, 256, 24))
+        return g.AddComponent<Enemy>().Set("Waypoints", points).Set("Indicator", parts.Indicator).Set("flash", light).Set("rt", new RenderTexture(256, 256, 24))
             .Set("image", parts.Photo).Set("volume", parts.Volume).Set("RedFlashSprite", flash);
     }
 
-    /// <summary>The practice dummy: a body that sits when a candy enters its mouth.</summary>
+    /// <summary>The practice dummy: a body that sits when a candy enters its mouth; its Enemy, off, only gives its HoovesManager the gait speeds.</summary>
     static void Dummy(Vector3 position, float yaw)
     {
         var d = EnemyBody("Dummy", position, yaw, 3);

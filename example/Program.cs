@@ -106,12 +106,19 @@ public static class Program
         Out($"pony: position {pony.transform.position}, speed {Flat(prb.linearVelocity):F2}, crouching {pony.isCrouch}, in box {pony.inBox}, aiming {F(pony, "isAim")}, interrogating {F(pony, "interrogation")}, animator {Bools(pony.GetComponent<Animator>())}");
         foreach (var e in Object.FindObjectsByType<Enemy>(FindObjectsSortMode.None).Where(e => e.enabled).OrderBy(e => e.name))
         {
+            if (e is EnemyEnd)
+            {
+                Out($"{e.name} (EnemyEnd): position {e.transform.position}");
+                continue;
+            }
             var agent = (UnityEngine.AI.NavMeshAgent)F(e, "agent");
             var face = (Material)F(e.GetComponent<FaceCtrl>(), "FaceMat");
             var fill = e.GetComponentInChildren<Image>();
-            Out($"{e.name}{(e is EnemyEnd ? " (EnemyEnd)" : "")}: position {e.transform.position}, sitting {e.isSitting}, interrogated {e.interrogated}, seeing {F(e, "See")}, " +
+            Out($"{e.name}: position {e.transform.position}, sitting {e.isSitting}, interrogated {e.interrogated}, seeing {F(e, "See")}, " +
                 $"agent {(agent != null && agent.enabled ? $"on, speed {agent.speed:F1}" : "off")}, face {face.mainTextureOffset}, eating {(fill.enabled ? fill.fillAmount.ToString("F2") : "-")}");
         }
+        var dummy = Find<test>();
+        Out($"{dummy.name}: position {dummy.transform.position}, sitting {dummy.GetComponent<Animator>().GetBool("Sitting")}");
         var gm = Find<GameManager>();
         var profile = ((Volume)F(gm, "volume")).profile;
         profile.TryGet(out ChromaticAberration ca);
@@ -128,7 +135,7 @@ public static class Program
         var indicators = Object.FindObjectsByType<DirectionIndicator>(FindObjectsSortMode.None)
             .Select(d => $"{d.Target?.name} alpha {d.GetComponent<CanvasGroup>().alpha:F2} angle {d.transform.localEulerAngles.z:F0}");
         var battle = (GameObject)F(sounds, "BattleTheme");
-        var photo = (RawImage)F(Object.FindObjectsByType<Enemy>(FindObjectsSortMode.None)[0], "image");
+        var photo = ((Transform)F(gm, "LastPicture")).GetComponentInChildren<RawImage>();
         Out($"UI: subtitle \"{Text("Subtitle")}\", additional \"{Text("AdditionalSubtitle")}\", grab hint {((Image)F(grab, "hint")).enabled}, interrogate hint {grab.InterrogateHint.enabled}, " +
             $"box fill {((Image)F(pony, "BoxImg")).fillAmount:F2}, indicators [{string.Join("; ", indicators)}], settings {((GameObject)F(camera, "Settings")).activeSelf}, " +
             $"x-ray {((Camera)F(pony, "XRayCamera")).enabled}, thanks {((GameObject)F(sounds, "TNX")).activeSelf}, battle theme {(battle.activeSelf ? "on" : "off")}, " +

@@ -103,9 +103,9 @@ public class DummyTests : Play
         var dummy = Find<test>();
         var mouth = dummy.GetComponentInChildren<EnemyMouth>().transform;
         Run("wait 0.5");
-        AimAt(new Vector3(-60, 1.73f, -60));
+        AimAt(dummy.transform.position);
         Run("axis Vertical 1");
-        Assert.True(Within(40, () => Vector3.Distance(Find<PlayerControl>().transform.position, dummy.transform.position) < 45));
+        Assert.True(Within(60, () => Vector3.Distance(Find<PlayerControl>().transform.position, dummy.transform.position) < 25));
         Run("axis Vertical 0", "wait 6", "press Aim", "wait 1");
         AimAt(mouth.position);
         Run("press Candy", "wait 1", "release Candy");

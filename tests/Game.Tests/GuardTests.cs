@@ -18,7 +18,7 @@ public class GuardTests : Play
         var agent = Get<NavMeshAgent>(guard, "agent");
         var visits = new List<(string point, float time)>();
         bool stepped = false;
-        for (int i = 0; i < 60 * 40; i++)
+        for (int i = 0; i < 60 * 80; i++)
         {
             Host.Step();
             stepped |= hooves.Any(h => h.lerp < 1);

@@ -41,7 +41,7 @@ public class InterrogationTests : Play
         Assert.True(grab.InterrogateHint.enabled);
         Assert.Same(first.GetComponentInChildren<EnemyMouth>().transform, Get<Transform>(pony.GetComponent<HoovesManager>().Hooves[3], "ImportantGoal"));
 
-        Ask("Guard1", "Okay, okay! My buddy is in the barn!");
+        Ask("Guard1", "Okay, okay! I know where my buddy is!");
         Assert.True(Said("♪ Guard1Voice: pacifier take") && Said("♪ FutureTwilight: Twilight: Where is your buddy?(1)"));
         Assert.True(Said("♪ Guard1Voice: pacifier give"));
         Assert.Same(second.transform.Find("TargetIndicator").gameObject, Target());
@@ -69,7 +69,7 @@ public class InterrogationTests : Play
         Assert.True(Within(20, () => Vector3.Distance(pony.transform.TransformPoint(Vector3.forward * 1.5f), second.transform.position) < 1.5f));
         Run("axis Vertical 0", "release LeftControl", "press Candy", "wait 0.5");
         Assert.True(second.interrogated);
-        Ask("Guard2", "Okay, okay! My buddy is in the barn!");
+        Ask("Guard2", "Okay, okay! I know where my buddy is!");
         Assert.Same(last.transform.Find("TargetIndicator").gameObject, Target());
         Assert.True(Target().activeSelf);
         Assert.Equal(2, Find<GameManager>().InterrogatedNumber);
