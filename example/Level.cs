@@ -305,7 +305,10 @@ public static class Level
     {
         var g = EnemyBody(name, position, yaw, 15);
         g.tag = "Enemy";
-        g.GetComponentInChildren<NavMeshAgent>().speed = 2;
+        var agent = g.GetComponentInChildren<NavMeshAgent>();
+        agent.speed = 2;
+        Physics.Raycast(position, Vector3.down, out RaycastHit ground);
+        agent.baseOffset = position.y - ground.point.y;
         UI<Image>("EatingFill", g.transform, false);
         New("Eyes", g.transform, new Vector3(0, 0.3f, 0.5f)).AddComponent<FieldOfVision>().Set("ViewDistance", 60);
         Inactive(New("TargetIndicator", g.transform));

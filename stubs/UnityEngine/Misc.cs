@@ -220,12 +220,14 @@ namespace UnityEngine.AI
     {
         public float speed = 3.5f;
         public float stoppingDistance;
+        public float baseOffset;
         Vector3? destination;
 
         public bool SetDestination(Vector3 target) { destination = target; return true; }
 
         internal void Step(float dt)
         {
+            if (Physics.Ground(transform.position + Vector3.up, out RaycastHit ground)) transform.position = ground.point + Vector3.up * baseOffset;
             if (destination is not Vector3 d) return;
             Vector3 to = d - transform.position;
             to.y = 0;

@@ -2,6 +2,7 @@
 // forces, gravity and push-out, trigger and collision messages, and a terrain. Plain, not PhysX.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -217,13 +218,20 @@ namespace UnityEngine
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = AllLayers)
+            => Cast(Solid(layerMask), origin, direction, out hitInfo, maxDistance);
+
+        /// <summary>The static ground under a point: solid colliders without a rigidbody, what a navigation mesh is baked from.</summary>
+        internal static bool Ground(Vector3 point, out RaycastHit hitInfo)
+            => Cast(Solid(AllLayers).Where(c => c.attachedRigidbody == null), point, Vector3.down, out hitInfo, Mathf.Infinity);
+
+        static bool Cast(IEnumerable<Collider> colliders, Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
             Vector3 d = direction.normalized;
             if (d == Vector3.zero) return false;
             float best = maxDistance;
             bool found = false;
-            foreach (Collider c in Solid(layerMask))
+            foreach (Collider c in colliders)
             {
                 if (c.Contains(origin) || !c.Ray(origin, d, out float t, out Vector3 n) || t > best) continue;
                 best = t;

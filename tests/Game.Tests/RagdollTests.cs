@@ -41,6 +41,7 @@ public class RagdollTests : Play
         Assert.True(anim.enabled);
         Assert.False(Get<bool>(guard, "isRagdoll"));
         Assert.True(guard.transform.position.y > 1);
+        Assert.Equal(Level.RideHeight, Get<NavMeshAgent>(guard, "agent").transform.position.y, 2);
     }
 
     [Fact]
