@@ -16,6 +16,12 @@ public static class Program
 
     public static void Main(string[] args)
     {
+        if (args.Length > 0 && !Rigs.All.ContainsKey(args[0]))
+        {
+            Console.Error.WriteLine($"no rig {args[0]}: the rigs are {string.Join(", ", Rigs.All.Keys)}");
+            Environment.ExitCode = 1;
+            return;
+        }
         Start(args.Length > 0 ? args[0] : null);
         string line;
         while ((line = Console.ReadLine()) != null) Command(line);
@@ -128,7 +134,7 @@ public static class Program
         Out($"GameManager: Seen {gm.Seen}, isEnd {gm.isEnd}, InterrogatedNumber {gm.InterrogatedNumber}, chromatic {ca.intensity.value:F2}, bloom {bloom.intensity.value:F2}, saturation {color.saturation.value:F0}, target {target.transform.parent.name}");
         var camera = Find<CameraPivotCtrl>();
         var pivot = camera.transform;
-        Out($"camera: yaw {pivot.eulerAngles.y:F1}, pitch {pivot.eulerAngles.x:F1}, offset {pivot.GetChild(0).localPosition}");
+        Out($"camera: pivot {pivot.position}, yaw {pivot.eulerAngles.y:F1}, pitch {pivot.eulerAngles.x:F1}, offset {pivot.GetChild(0).localPosition}");
         var sounds = Find<SoundsCtrl>();
         string Text(string field) => ((TMPro.TMP_Text)F(sounds, field)).text;
         var grab = pony.GetComponentInChildren<GrabHint>();

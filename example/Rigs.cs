@@ -20,6 +20,7 @@ public static class Rigs
     {
         Ground();
         var body = New("Body", null, new Vector3(0, height, 0));
+        body.layer = LayerMask.NameToLayer("Ignore Raycast"); // the legs' ground rays pass through their own body
         body.AddComponent<SphereCollider>().radius = radius;
         var r = body.AddComponent<Rigidbody>();
         r.mass = mass; r.linearDamping = damping;

@@ -7,6 +7,13 @@ public class RigTests : Play
 {
     static T Rig<T>() where T : Object => Find<T>();
 
+    /// <summary>For a second, no hoof (that far below its leg's transform) rises above the body's underside.</summary>
+    static void LegsUnder(Transform body, float radius, float hoofBelow, params Component[] legs)
+    {
+        for (int i = 0; i < 60; i++, Host.Step())
+            Assert.All(legs, l => Assert.True(l.transform.position.y - hoofBelow < body.position.y - radius));
+    }
+
     [Fact]
     public void LegManagerTestWalksTrotsAndJumps()
     {
@@ -20,6 +27,7 @@ public class RigTests : Play
         Assert.True(Speed(body) >= 2.5f);
         Assert.True(body.transform.position.z > 10);
         Assert.InRange(body.transform.position.y, 1.4f, 2.6f);
+        LegsUnder(body.transform, 0.5f, Get<float>(legs[0], "up"), legs.ToArray());
         Run("axis Vertical 0", "press Space", "wait 0.05");
         Assert.True(body.linearVelocity.y > 0.1f);
     }
@@ -46,6 +54,7 @@ public class RigTests : Play
         var legs = Get<System.Collections.Generic.List<NewLegTest>>(manager, "Hooves");
         Run("axis Vertical 1", "wait 4");
         Assert.True(Within(2, () => legs.Any(l => l.lerp < 1)));
+        LegsUnder(manager.transform, 0.5f, 0, legs.ToArray());
         Assert.False(manager.GetComponent<Animator>().GetBool("gallop"));
         Run("press LeftShift", "wait 20");
         Assert.True(manager.GetComponent<Animator>().GetBool("gallop"));
@@ -69,6 +78,7 @@ public class RigTests : Play
         Assert.InRange(body.eulerAngles.y, 60, 120);
         Assert.InRange(body.position.y, 1.2f, 2.4f);
         Assert.True(Within(2, () => hooves.Any(h => h.lerp < 1)));
+        LegsUnder(body, 0.6f, 0, hooves);
     }
 
     [Fact]
