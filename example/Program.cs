@@ -16,13 +16,14 @@ public static class Program
 
     public static void Main(string[] args)
     {
-        if (args.Length > 0 && !Rigs.All.ContainsKey(args[0]))
+        string rigName = args.Length > 0 ? args[0] : null;
+        if (rigName != null && !Rigs.All.ContainsKey(rigName))
         {
-            Console.Error.WriteLine($"no rig {args[0]}: the rigs are {string.Join(", ", Rigs.All.Keys)}");
+            Console.Error.WriteLine($"no rig {rigName}: the rigs are {string.Join(", ", Rigs.All.Keys)}");
             Environment.ExitCode = 1;
             return;
         }
-        Start(args.Length > 0 ? args[0] : null);
+        Start(rigName);
         string line;
         while ((line = Console.ReadLine()) != null) Command(line);
     }

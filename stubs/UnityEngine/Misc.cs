@@ -215,7 +215,7 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.AI
 {
-    /// <summary>Moves its transform straight to the destination over the flat plane (no mesh), keeping its height.</summary>
+    /// <summary>Moves its transform straight to the destination (no mesh, so through walls) and stands it on the static ground under it, baseOffset above it.</summary>
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
@@ -227,14 +227,18 @@ namespace UnityEngine.AI
 
         internal void Step(float dt)
         {
+            if (destination is Vector3 d)
+            {
+                Vector3 to = d - transform.position;
+                to.y = 0;
+                float dist = to.magnitude;
+                if (dist > Math.Max(stoppingDistance, 0.01f))
+                {
+                    transform.rotation = Quaternion.LookRotation(to, Vector3.up);
+                    transform.position += to / dist * Math.Min(speed * dt, dist - stoppingDistance);
+                }
+            }
             if (Physics.Ground(transform.position + Vector3.up, out RaycastHit ground)) transform.position = ground.point + Vector3.up * baseOffset;
-            if (destination is not Vector3 d) return;
-            Vector3 to = d - transform.position;
-            to.y = 0;
-            float dist = to.magnitude;
-            if (dist <= Math.Max(stoppingDistance, 0.01f)) return;
-            transform.rotation = Quaternion.LookRotation(to, Vector3.up);
-            transform.position += to / dist * Math.Min(speed * dt, dist - stoppingDistance);
         }
     }
 }
