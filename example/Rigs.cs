@@ -111,6 +111,7 @@ public static class Rigs
         var cam = MainCam(new Vector3(0, 0.5f, -5));
         var body = Body(2.04f, 30, 1);
         body.transform.position = new Vector3(-5, 2.04f, 0);
+        body.layer = 0; // a click finds this body too; its hover rays start beside it
         var poses = Array.ConvertAll(LegOffsets, o => New("Pose", body.transform, o).transform);
         body.AddComponent<AngleTest>().Set("cam", cam).Set("poses", poses);
         var box = New("Box", null, new Vector3(0, 0.5f, 5));

@@ -82,7 +82,7 @@ public class RigTests : Play
     }
 
     [Fact]
-    public void AngleTestHoversOnItsPosesAndAClickPushesABox()
+    public void AngleTestHoversOnItsPosesAndAClickPushesTheBoxOrItsBody()
     {
         Start("AngleTest");
         var box = GameObject.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None).First(r => r.name == "Box");
@@ -92,5 +92,7 @@ public class RigTests : Play
         Assert.True(box.linearVelocity.z > 5);
         Run("release Mouse0", "mouse 100 100", "press Mouse0", "wait 0.5");
         Assert.True(box.transform.position.z > 6);
+        Run("release Mouse0", "mouse 24 828", "press Mouse0", "wait 0.5");
+        Assert.True(Rig<AngleTest>().transform.position.z > 0.1f);
     }
 }
