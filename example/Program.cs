@@ -71,8 +71,8 @@ public static class Program
         string[] parts = target.Split('.');
         MonoBehaviour b = Behaviour(parts[0]);
         MethodInfo method = b?.GetType().GetMethod(parts[1], BindingFlags.Public | BindingFlags.Instance);
-        if (method == null) throw new ArgumentException(target);
-        ParameterInfo[] ps = method.GetParameters();
+        ParameterInfo[] ps = method?.GetParameters();
+        if (method == null || ps.Length > 1) throw new ArgumentException(target);
         object value = null;
         if (ps.Length == 1)
         {

@@ -85,6 +85,7 @@ public class CameraPivotCtrl : MonoBehaviour {
 
     Coroutine PointBuff;
     public void PointAt(Transform goal) {
+        CancelPoint();
         PointBuff = StartCoroutine(PointAtGoal(goal));
     }
 
@@ -157,7 +158,7 @@ public class CameraPivotCtrl : MonoBehaviour {
             if (Input.GetKey(KeyCode.Space)) {
                 gamepadUsed = false;
             }
-            if (rumble) {
+            if (rumble && Gamepad.current != null) {
                 Gamepad.current.SetMotorSpeeds(left, right);
             }
             if (MakeShaking) {
@@ -213,7 +214,9 @@ public class CameraPivotCtrl : MonoBehaviour {
         float actualTimeScale = Time.timeScale;
         Time.timeScale = 0;
         yield return new WaitForSecondsRealtime(FreezingTime);
-        Time.timeScale = actualTimeScale;
+        if (Time.timeScale == 0 && !GameManager.isEnd) {
+            Time.timeScale = actualTimeScale;
+        }
     }
 
     IEnumerator Shaking() {

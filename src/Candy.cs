@@ -43,6 +43,12 @@ public class Candy : MonoBehaviour {
         }
     }
 
+    private void OnTriggerExit(Collider other) {
+        if (other.tag == "Indoor") {
+            indoor = false;
+        }
+    }
+
     void OnCollisionEnter(Collision collision) {
         if (!FirstHit) {
             Sounds.CandyHit(audioSource);

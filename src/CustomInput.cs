@@ -98,14 +98,10 @@ public class CustomInput : MonoBehaviour
                 RTHold = false;
                 RTNextFrame = false;
             } else if (RTUp) {
-                if (RTNextFrame) {
-                    RTUp = false;
-                    RTNextFrame = false;
-                } else {
-                    RTNextFrame = true;
-                }
+                RTUp = false;
             }else if (RTNextFrame) {
                 RTDown = false;
+                RTUp = true;
                 RTNextFrame = false;
             }
         }
@@ -129,14 +125,10 @@ public class CustomInput : MonoBehaviour
                 LTHold = false;
                 LTNextFrame = false;
             } else if (LTUp) {
-                if (LTNextFrame) {
-                    LTUp = false;
-                    LTNextFrame = false;
-                } else {
-                    LTNextFrame = true;
-                }
+                LTUp = false;
             }else if (LTNextFrame) {
                 LTDown = false;
+                LTUp = true;
                 LTNextFrame = false;
             }
         }

@@ -162,6 +162,7 @@ public class Enemy : MonoBehaviour
             Texture2D tex = new Texture2D(rt.width, rt.height, TextureFormat.RGB24, false);
             tex.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
             tex.Apply();
+            Destroy(image.texture);
             image.texture = tex;
             SaySomething();
             if (Vision.IsView)
@@ -757,10 +758,7 @@ public class Enemy : MonoBehaviour
                 Lost = true;
                 
                 anim.SetBool("Aim", false);
-                if(!agent.enabled)
-                {
-                    StartCoroutine(AlarmGoTo(Player.position));
-                }
+                StartCoroutine(AlarmGoTo(Player.position));
             }
         }
         
@@ -892,7 +890,7 @@ public class Enemy : MonoBehaviour
                     StartCoroutine(RotateTo(direction.normalized));
                     if (!onlyRotate)
                     {
-                        StartCoroutine(SusStare(2, pos,player));
+                        coroutineBuff = StartCoroutine(SusStare(2, pos,player));
                     }
                     else
                     {

@@ -20,8 +20,7 @@ public class GrabHint : MonoBehaviour
             {
                 hint.enabled = true;
                 StopAllCoroutines();
-                StartCoroutine(FlashHint());
-                buff = null;
+                buff = StartCoroutine(FlashHint());
             }
         }
 

@@ -93,7 +93,7 @@ public class HoofControl : MonoBehaviour
         GoalPoint.transform.parent = GoalPivot.transform;
         GoalPoint.transform.localPosition = Vector3.zero;
 
-        ShoulderPoint = transform.localPosition += Vector3.up * 2.1f;
+        ShoulderPoint = transform.localPosition + Vector3.up * 2.1f;
 
         StandingPosition = transform.position;
     }

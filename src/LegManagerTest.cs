@@ -66,7 +66,7 @@ public class LegManagerTest : MonoBehaviour
         Vector3 backPoint = BackPoint.position;
 
         float rot1 = lenght * 2;
-        if (Physics.Raycast(frontPoint, Vector3.down, out RaycastHit hit1, lenght))
+        if (Physics.Raycast(frontPoint, transform.TransformDirection(Vector3.down), out RaycastHit hit1, lenght))
         {
             Debug.DrawLine(frontPoint, hit1.point, Color.red);
             rot1 = Vector3.Distance(frontPoint, hit1.point);
@@ -163,7 +163,7 @@ public class LegManagerTest : MonoBehaviour
                 Hooves[2].SetNewPosition();
                 Hooves[3].SetNewPosition();
 
-                if (CheckGround())
+                if (CheckGround() && Hooves[0].lerp == 0)
                 {
                     rig.AddForce(Vector3.up * 2, ForceMode.Impulse);
                 }

@@ -97,7 +97,7 @@ public class MovingTest : MonoBehaviour
         Vector3 backPoint = BackPoint.position;
 
         float rot1 = lenght * 2;
-        if (Physics.Raycast(frontPoint, Vector3.down, out RaycastHit hit1, lenght))
+        if (Physics.Raycast(frontPoint, transform.TransformDirection(Vector3.down), out RaycastHit hit1, lenght))
         {
             Debug.DrawLine(frontPoint, hit1.point, Color.red);
             rot1 = Vector3.Distance(frontPoint, hit1.point);

@@ -60,7 +60,7 @@ public class NewestHoofControl : MonoBehaviour
         GoalPoint.transform.parent = goalPivot.transform;
         GoalPoint.transform.localPosition = Vector3.zero;
 
-        ShoulderPoint = transform.localPosition += Vector3.up * 2.1f;
+        ShoulderPoint = transform.localPosition + Vector3.up * 2.1f;
 
         StandingPosition = transform.position + Vector3.up * 1.5f;
 
@@ -91,7 +91,7 @@ public class NewestHoofControl : MonoBehaviour
         {
             RaycastHit hit;
 
-            if (Physics.Raycast(StandingPosition, Vector3.down, out hit, HoofHeightPosition, mask))
+            if (Physics.Raycast(StandingPosition, Vector3.down, out hit, HoofHeightPosition + 1.5f, mask))
             {
                 transform.position = hit.point + Vector3.up * HoofHeightPosition;
             }

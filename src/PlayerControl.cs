@@ -256,7 +256,7 @@ public class PlayerControl : MonoBehaviour
         {
             StartAim();
         }
-        if (CustomInput.GetButtonUp("Aim"))
+        if (isAim && CustomInput.GetButtonUp("Aim"))
         {
             StopAim();
         }
@@ -509,8 +509,13 @@ public class PlayerControl : MonoBehaviour
                 if (Vector3.Distance(grabedEnemy.position, transform.position) > 6)
                 {
                     
+                    if (asking)
+                    {
+                        Sounds.EnemyPacifier(grabedEnemy.GetComponent<Enemy>().audioSource, true);
+                    }
                     HoovesManager.Hooves[3].GoForImportantGoal(null, Vector3.zero);
                     interrogation = false;
+                    GetComponentInChildren<GrabHint>().InterrogateHint.enabled = false;
                     grabedEnemy.GetComponent<Enemy>().interrogated = false;
                     grabedEnemy = null;
                     

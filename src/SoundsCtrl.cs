@@ -249,6 +249,7 @@ public class SoundsCtrl : MonoBehaviour
         if(BattleThemeBuff != null)
         {
             StopCoroutine(BattleThemeBuff);
+            BattleThemeBuff = null;
             BattleTheme.SetActive(false);
         }
 
@@ -414,10 +415,7 @@ public class SoundsCtrl : MonoBehaviour
 
         if (SaySub)
         {
-            Subtitle.text = audioSource.clip.name;
-            if (SubCorut != null)
-                StopCoroutine(SubCorut);
-            SubCorut = StartCoroutine(SubtitleShow(DT + 0.2f));
+            Subs(audioSource.clip);
         }
         else
         {

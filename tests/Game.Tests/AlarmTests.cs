@@ -72,6 +72,22 @@ public class AlarmTests : Play
     }
 
     [Fact]
+    public void SpottedFromHisPatrolAndLostHeGallopsToWhereHeSawHer()
+    {
+        Start();
+        var guard = Guard("Guard1");
+        Run("wait 0.1");
+        var agent = Get<NavMeshAgent>(guard, "agent");
+        Place(new Vector3(0, Level.RideHeight, 15));
+        Assert.True(Within(1, () => Get<bool>(guard, "See")));
+        Assert.True(agent.enabled);
+        Run("press Crouch", "wait 0.1", "release Crouch");
+        Assert.True(Within(3, () => Get<bool>(guard, "Lost") && !Get<bool>(guard, "See")));
+        Assert.Equal(guard.GallopSpeed, agent.speed);
+        Assert.True(Within(2, () => guard.transform.position.z < 60));
+    }
+
+    [Fact]
     public void ShotsFillTheChromaticThenNoirThenTheEndAndLeftAloneItCools()
     {
         Start();

@@ -36,8 +36,13 @@ public class EngineTests : Play
             Assert.True(input.GetButtonUp(trigger));
             Assert.False(input.GetButton(trigger));
             Host.Step();
-            Host.Step();
             Assert.False(input.GetButtonUp(trigger));
+            Host.SetAxis(trigger, 0.8f);
+            Host.Step();
+            Assert.True(input.GetButtonDown(trigger));
+            Assert.False(input.GetButtonUp(trigger));
+            Host.SetAxis(trigger, 0);
+            Host.Step();
         }
         Assert.False(input.GetButton("Jump"));
     }

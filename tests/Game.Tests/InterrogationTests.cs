@@ -99,6 +99,7 @@ public class InterrogationAnswerTests : Play
         Assert.True(first.interrogated);
         Run("axis Vertical 0", "press Leap");
         Assert.True(Within(1, () => !first.interrogated));
+        Assert.False(pony.GetComponentInChildren<GrabHint>().InterrogateHint.enabled);
         Assert.True(Vector3.Distance(pony.transform.position, first.transform.position) > 6);
     }
 }

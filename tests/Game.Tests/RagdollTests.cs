@@ -30,8 +30,10 @@ public class RagdollTests : Play
             Host.Step();
             froze |= Time.timeScale == 0;
             shake.Add(camera.localPosition);
+            if (i == 3) Find<CameraPivotCtrl>().StartShaking(true); // a second crash while frozen
         }
         Assert.True(froze);
+        Assert.Equal(1, Time.timeScale);
         Assert.True(shake.Distinct().Count() > 5);
         Run("wait 1.5");
         Assert.InRange(guard.transform.position.y, 0.55f, 0.7f);
