@@ -59,12 +59,12 @@ public class JustHover : MonoBehaviour
     {
         if(direction.magnitude > 0.1f)
         {
-            float angle = Mathf.Atan2(direction.x, direction.z) * 180 / (float)System.Math.PI;
+            float angle = Mathf.Atan2(direction.x, direction.z) * Mathf.Rad2Deg;
             Vector3 currentRotation = transform.rotation.eulerAngles;
             if(cam != null)
             {
                 Vector3 camRot = cam.TransformDirection(Vector3.forward);
-                float camAngle = Mathf.Atan2(camRot.x, camRot.z) * 180 / (float)System.Math.PI;
+                float camAngle = Mathf.Atan2(camRot.x, camRot.z) * Mathf.Rad2Deg;
                 angle += camAngle;
             }
 

@@ -82,7 +82,7 @@ public class NewLegTest : MonoBehaviour
                 direction.Normalize();
 
             goal.localPosition = goal.InverseTransformDirection( direction * length);
-            if(direction.magnitude > 0) angle = Mathf.Atan2(direction.x, direction.z) * 180 / (float)System.Math.PI;
+            if(direction.magnitude > 0) angle = Mathf.Atan2(direction.x, direction.z) * Mathf.Rad2Deg;
 
             if (Lerp < 1)
             {
@@ -98,7 +98,7 @@ public class NewLegTest : MonoBehaviour
                 }
 
 
-                angle = Mathf.Atan2(transform.root.forward.x, transform.root.forward.z) * 180 / (float)System.Math.PI;
+                angle = Mathf.Atan2(transform.root.forward.x, transform.root.forward.z) * Mathf.Rad2Deg;
                 startPos = transform.position + Vector3.up * 1.5f;
             }
         }
