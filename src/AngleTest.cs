@@ -30,8 +30,8 @@ public class AngleTest : MonoBehaviour {
 
     void Hover(Vector3 pos) {
         if (Physics.Raycast(pos, Vector3.down, out RaycastHit hit)) {
-            float distance = Mathf.Abs(1f/Vector3.Distance(hit.point, pos));
-            rig.AddForceAtPosition(Vector3.up * UpForce * distance, pos, ForceMode.Force);
+            float proportionalHeight = Mathf.Abs(1f/Vector3.Distance(hit.point, pos));
+            rig.AddForceAtPosition(Vector3.up * UpForce * proportionalHeight, pos, ForceMode.Force);
         }
     }
 }

@@ -986,17 +986,17 @@ public class Enemy : MonoBehaviour
     {
         Vector3 pos = transform.TransformPoint(vec);
         RaycastHit hit;
-        int layer = LayerMask.GetMask("Default", "TransparentFX", "Player", "Water", "UI");
-        if (Physics.Raycast(pos, Vector3.down, out hit, Mathf.Infinity, layer))
+        int layerMask = LayerMask.GetMask("Default", "TransparentFX", "Player", "Water", "UI");
+        if (Physics.Raycast(pos, Vector3.down, out hit, Mathf.Infinity, layerMask))
         {
-            float dist = Mathf.Abs(1 / Vector3.Distance(hit.point, pos));
+            float proportionalHeight = Mathf.Abs(1 / Vector3.Distance(hit.point, pos));
             if (HoovesManager.Hooves[id].CanReachGround)
             {
-                rig.AddForceAtPosition(Vector3.up * UpForce * dist, pos, ForceMode.Force);
+                rig.AddForceAtPosition(Vector3.up * UpForce * proportionalHeight, pos, ForceMode.Force);
             }
             else
             {
-                rig.AddForceAtPosition(Vector3.up * UpForce * dist * 0.5f, pos, ForceMode.Force);
+                rig.AddForceAtPosition(Vector3.up * UpForce * proportionalHeight * 0.5f, pos, ForceMode.Force);
             }
 
 

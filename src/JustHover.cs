@@ -91,11 +91,11 @@ public class JustHover : MonoBehaviour
 
         if(Physics.Raycast(point, Vector3.down, out hit, Mathf.Infinity, mask))
         {
-            float lerp = Mathf.Abs(1f / Vector3.Distance(hit.point, point));
+            float proportionalHeight = Mathf.Abs(1f / Vector3.Distance(hit.point, point));
 
             if (HoovesManager.Hooves[id].CanReachGround)
             {
-                rig.AddForceAtPosition(Vector3.up * UpForce * lerp, point, ForceMode.Force);
+                rig.AddForceAtPosition(Vector3.up * UpForce * proportionalHeight, point, ForceMode.Force);
             }
             else
             {

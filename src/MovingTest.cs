@@ -82,8 +82,8 @@ public class MovingTest : MonoBehaviour
             }
             rot = force - Mathf.Clamp(Mathf.Abs(rot), 0, 25) * 2;
 
-            float temp = Mathf.Abs(1 / Vector3.Distance(hit.point, transform.position));
-            rig.AddForce(Vector3.up * rot * temp, ForceMode.Force);
+            float proportionalHeight = Mathf.Abs(1 / Vector3.Distance(hit.point, transform.position));
+            rig.AddForce(Vector3.up * rot * proportionalHeight, ForceMode.Force);
         }
     }
 

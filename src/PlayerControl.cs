@@ -66,7 +66,7 @@ public class PlayerControl : MonoBehaviour
     private bool isAim = false;
     private bool IsRapid = false;
     public bool isCrouch = false;
-    private bool f = false;
+    private bool hoofOffGround = false;
     private bool interrogation = false;
     private bool asking = false;
     private Transform grabedEnemy = null;
@@ -604,22 +604,22 @@ public class PlayerControl : MonoBehaviour
 
     private void Hover(int id, Vector3 vec)
     {
-        Vector3 downDirection = transform.TransformPoint(vec);
-        if (Physics.Raycast(downDirection, Vector3.down, out RaycastHit hit, Mathf.Infinity, mask))
+        Vector3 point = transform.TransformPoint(vec);
+        if (Physics.Raycast(point, Vector3.down, out RaycastHit hit, Mathf.Infinity, mask))
         {
-            float f = Mathf.Abs((1 / Vector3.Distance(hit.point, downDirection)));
+            float proportionalHeight = Mathf.Abs((1 / Vector3.Distance(hit.point, point)));
             if (HoovesManager.Hooves[id].CanReachGround)
             {
-                rig.AddForceAtPosition(Vector3.up * UpForce * f, downDirection);
-                    this.f = false;
+                rig.AddForceAtPosition(Vector3.up * UpForce * proportionalHeight, point);
+                    hoofOffGround = false;
             }
             else
             {
-                if(this.f == false)
+                if(hoofOffGround == false)
                 {
-                    this.f = true;
+                    hoofOffGround = true;
                 }
-                rig.AddForceAtPosition(Vector3.up * UpForce * f * 0.5f, downDirection);
+                rig.AddForceAtPosition(Vector3.up * UpForce * proportionalHeight * 0.5f, point);
             }
             
         }
@@ -627,13 +627,13 @@ public class PlayerControl : MonoBehaviour
 
     private bool CheckGround()
     {
-        Vector3 downDirection = transform.position;
-        if (Physics.Raycast(downDirection, Vector3.down, out RaycastHit hit, Height, mask))
+        Vector3 point = transform.position;
+        if (Physics.Raycast(point, Vector3.down, out RaycastHit hit, Height, mask))
         {
-            Debug.DrawLine(downDirection, hit.point, Color.red);
+            Debug.DrawLine(point, hit.point, Color.red);
             return true;
         }
-        Debug.DrawLine(downDirection, downDirection + Vector3.down * Height, Color.green);
+        Debug.DrawLine(point, point + Vector3.down * Height, Color.green);
         return false;
 
     }
