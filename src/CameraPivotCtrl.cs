@@ -183,12 +183,12 @@ public class CameraPivotCtrl : MonoBehaviour {
 
         transform.Rotate(Vector3.up * Input.GetAxis("RHorizontal") * Sensetivity * FullSens * PlayerSensitivity, Space.World);
 
-        Quaternion everritch = transform.rotation;
+        Quaternion beforePitch = transform.rotation;
 
         transform.Rotate(Vector3.left * Input.GetAxis("RVertical") * Sensetivity * FullSens * PlayerSensitivity, Space.Self);
 
         if (Mathf.Abs(cam.forward.y) >= 0.9f) {
-            transform.rotation = everritch;
+            transform.rotation = beforePitch;
         }
 
         if (CinematicTarget != null) {

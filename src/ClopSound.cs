@@ -44,10 +44,10 @@ public class ClopSound : MonoBehaviour
 
     void Update()
     {
-        AirboirnCheck();
+        AirborneCheck();
     }
 
-    bool AirboirnCheck()
+    bool AirborneCheck()
     {
         RaycastHit hit;
         Vector3 from = transform.position;
@@ -68,20 +68,20 @@ public class ClopSound : MonoBehaviour
 
                 float[,,] splatmap = terrain.terrainData.GetAlphamaps(mapX, mapZ, 1, 1);
 
-                int slayerIndex = 0;
+                int layerIndex = 0;
 
                 for (int i = 1; i < splatmap.Length; i++)
                 {
-                    if(splatmap[0, 0, i] > splatmap[0, 0, slayerIndex])
+                    if(splatmap[0, 0, i] > splatmap[0, 0, layerIndex])
                     {
-                        slayerIndex = i;
+                        layerIndex = i;
                     }
                 }
 
                 
                 foreach (TextureSound item in TextureSounds)
                 {
-                    if(item.Albedo == terrain.terrainData.terrainLayers[slayerIndex].diffuseTexture)
+                    if(item.Albedo == terrain.terrainData.terrainLayers[layerIndex].diffuseTexture)
                     {
                         if (step)
                             break;

@@ -63,8 +63,8 @@ public class JustHover : MonoBehaviour
             Vector3 currentRotation = transform.rotation.eulerAngles;
             if(cam != null)
             {
-                Vector3 camRot = cam.TransformDirection(Vector3.forward);
-                float camAngle = Mathf.Atan2(camRot.x, camRot.z) * Mathf.Rad2Deg;
+                Vector3 camForward = cam.TransformDirection(Vector3.forward);
+                float camAngle = Mathf.Atan2(camForward.x, camForward.z) * Mathf.Rad2Deg;
                 angle += camAngle;
             }
 

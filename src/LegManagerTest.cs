@@ -338,18 +338,18 @@ public class LegManagerTest : MonoBehaviour
         if (all)
         {
             int ID = 0;
-            float maxDistance = Hooves[ID].D;
+            float maxDistance = Hooves[ID].pointDistance;
 
             for (int i = 1; i < Hooves.Count; i++)
             {
-                if (Hooves[i].D > maxDistance)
+                if (Hooves[i].pointDistance > maxDistance)
                 {
                     ID = i;
-                    maxDistance = Hooves[ID].D;
+                    maxDistance = Hooves[ID].pointDistance;
                 }
             }
 
-            if(Hooves[ID].D > BackLegStepDistance)
+            if(Hooves[ID].pointDistance > BackLegStepDistance)
             {
                 Hooves[ID].SetNewPosition();
 
@@ -361,20 +361,20 @@ public class LegManagerTest : MonoBehaviour
         else
         {
             int ID = 0;
-            float maxDistance = Hooves[ID].D;
+            float maxDistance = Hooves[ID].pointDistance;
 
             for (int i = 1; i < Hooves.Count; i++)
             {
-                if (Hooves[i].D > maxDistance)
+                if (Hooves[i].pointDistance > maxDistance)
                 {
                     ID = i;
-                    maxDistance = Hooves[ID].D;
+                    maxDistance = Hooves[ID].pointDistance;
                 }
             }
 
-            float maxDistanceConnected = Hooves[nextHoof].D;
+            float maxDistanceConnected = Hooves[nextHoof].pointDistance;
 
-            if (Hooves[currentHoof].lerp >= 0.5f && Hooves[nextHoof].D > BackLegStepDistance)
+            if (Hooves[currentHoof].lerp >= 0.5f && Hooves[nextHoof].pointDistance > BackLegStepDistance)
             {
                 Hooves[nextHoof].SetNewPosition();
                 currentHoof = nextHoof;

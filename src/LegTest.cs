@@ -24,7 +24,7 @@ public class LegTest : MonoBehaviour
     public float Speed {set {speed = value;} }
     public float Lenght {set {length = value;} }
 
-    public float D
+    public float pointDistance
     {
         get {return Vector3.Distance(transform.position, point.position);}
     }

@@ -157,18 +157,18 @@ public class NewLegManager : MonoBehaviour
         if (all)
         {
             int ID = 0;
-            float maxDistance = Hooves[ID].D;
+            float maxDistance = Hooves[ID].goalDistance;
 
             for (int i = 1; i < Hooves.Count; i++)
             {
-                if (Hooves[i].D > maxDistance)
+                if (Hooves[i].goalDistance > maxDistance)
                 {
                     ID = i;
-                    maxDistance = Hooves[ID].D;
+                    maxDistance = Hooves[ID].goalDistance;
                 }
             }
 
-            if (Hooves[ID].D > BackLegStepDistance)
+            if (Hooves[ID].goalDistance > BackLegStepDistance)
             {
                 Hooves[ID].SetNewPosition();
 
@@ -181,20 +181,20 @@ public class NewLegManager : MonoBehaviour
         else
         {
             int ID = 0;
-            float maxDistance = Hooves[ID].D;
+            float maxDistance = Hooves[ID].goalDistance;
 
             for (int i = 1; i < Hooves.Count; i++)
             {
-                if (Hooves[i].D > maxDistance)
+                if (Hooves[i].goalDistance > maxDistance)
                 {
                     ID = i;
-                    maxDistance = Hooves[ID].D;
+                    maxDistance = Hooves[ID].goalDistance;
                 }
             }
 
-            float maxDistanceConnected = Hooves[nextHoof].D;
+            float maxDistanceConnected = Hooves[nextHoof].goalDistance;
 
-            if (Hooves[currentHoof].lerp >= 0.5f && Hooves[nextHoof].D > BackLegStepDistance)
+            if (Hooves[currentHoof].lerp >= 0.5f && Hooves[nextHoof].goalDistance > BackLegStepDistance)
             {
                 Hooves[nextHoof].SetNewPosition();
                 currentHoof = nextHoof;

@@ -11,7 +11,7 @@ public class NewLegTest : MonoBehaviour
     [Range(1, 5)]
     private float H = 2.25f;
     [Range(0, 1)]
-    private float NEWH = 0.175f;
+    private float HoofHeightAboveGround = 0.175f;
     [SerializeField]
     [Range(0, 2)]
     private float up = 0.17f;
@@ -36,7 +36,7 @@ public class NewLegTest : MonoBehaviour
     public float lerp { get { return Lerp; } set { Lerp = value; } }
     public float Speed { set { speed = value; } }
     private float angle;
-    public float D => Vector3.Distance(transform.position, goal.position);
+    public float goalDistance => Vector3.Distance(transform.position, goal.position);
 
 
     private Vector3 CurrentPosition, OldPosition;
@@ -147,12 +147,12 @@ public class NewLegTest : MonoBehaviour
     {
         RaycastHit hit;
         Vector3 hoofG = transform.position;
-        if (Physics.Raycast(hoofG, Vector3.down, out hit, NEWH))
+        if (Physics.Raycast(hoofG, Vector3.down, out hit, HoofHeightAboveGround))
         {
             Debug.DrawLine(hoofG, hit.point, Color.red);
             return true;
         }
-        Debug.DrawLine(hoofG, hoofG + Vector3.down * NEWH);
+        Debug.DrawLine(hoofG, hoofG + Vector3.down * HoofHeightAboveGround);
         return false;
     }
 

@@ -558,8 +558,8 @@ public class PlayerControl : MonoBehaviour
                 Vector3 rotation = transform.rotation.eulerAngles;
                 if (cam != null)
                 {
-                    Vector3 final = cam.TransformDirection(Vector3.forward);
-                    float TargetCam = Mathf.Atan2(final.x, final.z) * Mathf.Rad2Deg;
+                    Vector3 camForward = cam.TransformDirection(Vector3.forward);
+                    float TargetCam = Mathf.Atan2(camForward.x, camForward.z) * Mathf.Rad2Deg;
                     TargetAngle += TargetCam;
                 }
 
@@ -574,8 +574,8 @@ public class PlayerControl : MonoBehaviour
             float TargetAngle = 0;
             if (cam != null)
             {
-                Vector3 final = cam.TransformDirection(Vector3.forward);
-                float TargetCam = Mathf.Atan2(final.x, final.z) * Mathf.Rad2Deg;
+                Vector3 camForward = cam.TransformDirection(Vector3.forward);
+                float TargetCam = Mathf.Atan2(camForward.x, camForward.z) * Mathf.Rad2Deg;
                 TargetAngle += TargetCam;
             }
             rotation.y = TargetAngle;
@@ -584,9 +584,9 @@ public class PlayerControl : MonoBehaviour
 
         Vector3 up = RumpDamp.data.sourceObject.up;
         Vector3 up2 = RumpDamp.data.constrainedObject.up;
-        float doth = Mathf.Abs(Vector3.Dot(up, up2));
+        float dot = Mathf.Abs(Vector3.Dot(up, up2));
         
-        RumpDamp.weight = (1 - doth) / 1;
+        RumpDamp.weight = (1 - dot) / 1;
 
     }
     
@@ -647,7 +647,7 @@ public class PlayerControl : MonoBehaviour
             anim.SetTrigger("Shoot");
             Sounds.ShooterShoot();
             CandyShooterAnims[3].SetTrigger("shoot");
-            GameObject Candy1 = Instantiate(Candy, ShootPoint.position, ShootPoint.rotation);
+            GameObject candy = Instantiate(Candy, ShootPoint.position, ShootPoint.rotation);
             Vector3 hitVec = cam.TransformPoint(Vector3.forward * 1000);
             if (Physics.Raycast(cam.GetComponent<Camera>().ScreenPointToRay(new Vector3(Screen.width / 2, Screen.height / 2, 0)), out RaycastHit hit, 100))
             {
@@ -658,7 +658,7 @@ public class PlayerControl : MonoBehaviour
             }
             Vector3 aim = hitVec - ShootPoint.position;
             aim.Normalize();
-            Candy1.GetComponent<Rigidbody>().AddForce(aim * CandyShootForce, ForceMode.Impulse);
+            candy.GetComponent<Rigidbody>().AddForce(aim * CandyShootForce, ForceMode.Impulse);
         }
 
     }

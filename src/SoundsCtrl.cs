@@ -288,10 +288,10 @@ public class SoundsCtrl : MonoBehaviour
         FutureTwilight.Play();
 
         string clip = InterrogationTwi[count].name;
-        int parenthisIndex = clip.IndexOf('(');
-        if (parenthisIndex >= 0)
+        int parenthesisIndex = clip.IndexOf('(');
+        if (parenthesisIndex >= 0)
         {
-            clip = clip.Substring(0, parenthisIndex);
+            clip = clip.Substring(0, parenthesisIndex);
         }
 
         Subtitle.text = clip;
@@ -519,16 +519,16 @@ public class SoundsCtrl : MonoBehaviour
 
     IEnumerator RapidAlarmVolume(bool enable)
     {
-        float timeTime = 0f;
+        float progress = 0f;
 
-        while (timeTime < 1f)
+        while (progress < 1f)
         {
             if (enable)
-                RapidAlarm.volume = RapidAlarmMaxVolume * timeTime;
+                RapidAlarm.volume = RapidAlarmMaxVolume * progress;
             else
-                RapidAlarm.volume = RapidAlarmMaxVolume * (1 - timeTime * 3);
+                RapidAlarm.volume = RapidAlarmMaxVolume * (1 - progress * 3);
 
-            timeTime += 0.05f;
+            progress += 0.05f;
             yield return new WaitForSecondsRealtime(0.01f);
         }
     }
