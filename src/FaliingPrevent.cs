@@ -18,7 +18,7 @@ public class FaliingPrevent : MonoBehaviour
 
         if (Physics.Raycast(other.transform.position + Vector3.up * 200, Vector3.down, out RaycastHit hit, Mathf.Infinity, layerMask))
         {
-            other.transform.position = hit.point = hit.point + Vector3.up * 5;
+            other.transform.position = hit.point + Vector3.up * 5;
         }
         else
         {

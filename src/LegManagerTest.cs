@@ -372,8 +372,6 @@ public class LegManagerTest : MonoBehaviour
                 }
             }
 
-            float maxDistanceConnected = Hooves[nextHoof].pointDistance;
-
             if (Hooves[currentHoof].lerp >= 0.5f && Hooves[nextHoof].pointDistance > BackLegStepDistance)
             {
                 Hooves[nextHoof].SetNewPosition();

@@ -42,8 +42,6 @@ public class MovingTest : MonoBehaviour
                 Vector3 eu = transform.rotation.eulerAngles;
                 eu.y = angle;
                 transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(eu), 0.5f);
-
-                float angle2 = Mathf.Abs(Vector3.SignedAngle(transform.forward, direction.normalized, Vector3.up) / 180);
             }
         }
 

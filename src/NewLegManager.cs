@@ -192,8 +192,6 @@ public class NewLegManager : MonoBehaviour
                 }
             }
 
-            float maxDistanceConnected = Hooves[nextHoof].goalDistance;
-
             if (Hooves[currentHoof].lerp >= 0.5f && Hooves[nextHoof].goalDistance > BackLegStepDistance)
             {
                 Hooves[nextHoof].SetNewPosition();
